@@ -1,0 +1,103 @@
+using UnityEngine;
+
+public class SkillCalculations 
+{
+	/// <summary>
+	/// An invisible attacker always hits and loses invisibility. Otherwise accuracy, raised by
+	/// weapon skill and lowered by half the distance for ranged weapons, is rolled against dodge.
+	/// </summary>
+	public static bool IsHitting(Creature a, Creature b)
+	{
+		if (a.saveData.invisibilityCounter > 0) // not meant for success rate, but for accuracy
+		{
+			a.saveData.invisibilityCounter = 0;
+			CreatureMgr.i.Invisible(a);
+			return true;
+		}
+		int aAccuracy = a.skills[1];
+		if (a.currentWeapon != null)
+		{
+			aAccuracy += a.currentWeapon.bonusMalus;
+			aAccuracy += a.currentWeapon.template.weaponType == WeaponType.Slashing ?
+				a.skills[5] : 0;
+			aAccuracy += a.currentWeapon.template.weaponType == WeaponType.Blunt ?
+				a.skills[6] : 0;
+			aAccuracy += a.currentWeapon.template.weaponType == WeaponType.Bow ?
+				a.skills[7] : 0;
+			if (a.currentWeapon.template.weaponType == WeaponType.Bow || a.currentWeapon.template.weaponType == WeaponType.MagicMissile)
+				aAccuracy -= Position.GetDistance(b.parentTile.absPosition, a.parentTile.absPosition)/2;
+			if (a.currentWeapon.template.weaponType == WeaponType.DeadlyTouch)
+				aAccuracy += 50;
+		}
+		int dodge = b.skills[1]/2 + b.skills[10];
+		// Random.Range(1, n) with n <= 1 returns 1, so low accuracy still has a chance against a
+		// dodge roll of 0.
+		return Random.Range(1, aAccuracy) >= Random.Range(0, dodge);
+	}
+
+	/// <summary>
+	/// Damage is an attack roll minus a defence roll, never below 0. Weapons and armour wear on
+	/// each call, except armour against deadly touch or a failed spell.
+	/// </summary>
+	public static int HitAmount(Creature a, Creature b)
+	{
+		int attack = a.skills[0] + a.WeaponPower();
+		bool condition = true;
+		if (a.currentWeapon != null)
+		{
+			attack += a.currentWeapon.template.weaponType != WeaponType.Slashing
+			 ? 0 : a.skills[0] + a.skills[5]/4;
+			attack += a.currentWeapon.template.weaponType != WeaponType.Blunt
+			 ? 0 : a.skills[0] + a.skills[6]/4;
+			attack += a.currentWeapon.template.weaponType != WeaponType.Bow ?
+				0 : a.skills[1] + a.skills[7]/4;
+			if (a.currentWeapon.template.weaponType == WeaponType.Bow)
+				attack -= Position.GetDistance(b.parentTile.absPosition, a.parentTile.absPosition)/4;
+			if (a.currentWeapon.template.weaponType == WeaponType.DeadlyTouch 
+			 || a.currentWeapon.template.weaponType == WeaponType.MagicMissile)
+			{
+				if (a.currentWeapon.template.weaponType == WeaponType.DeadlyTouch)
+				{
+					condition = false;
+					// Deadly touch adds the target's full defence to attack, cancelling it on
+					// average.
+					attack += b.ArmourPower() + b.skills[9];
+				}
+				if (ManaNeed(a.skills, a.currentWeapon) <= a.saveData.mana)
+				{
+					a.ChangeMana(-ManaNeed(a.skills, a.currentWeapon));
+				}
+				else
+				{
+					condition = false;
+					a.Message("Not enough mana!", 1);
+					attack = 0;
+				}
+			}
+			a.DegenerateWeapon();
+		}
+		int defend = b.ArmourPower() + b.skills[9];
+		if (condition)
+			b.DegenerateArmour();
+		// Example: attack 10 and defend 4 roll 1 to 9 minus 0 to 3.
+		int result = Random.Range(1, attack) - Random.Range(0, defend);
+		return result > 0 ? result : 0;
+	}
+	
+	public static int InventoryMax(int[] skills)
+	{
+		return 4 + skills[0]*3;
+	}
+	
+	public static int ManaNeed(int[] skills, Item magic)
+	{
+		// Skills are not used; cost is |impact| plus half |bonusMalus|, e.g. impact -6 and
+		// bonusMalus 5 cost 8.
+		return Mathf.Abs(magic.impact) + Mathf.Abs(magic.bonusMalus)/2;
+	}
+	
+	public static int FollowingDuration(int[] skills)
+	{
+		return skills[2]*2;
+	}
+}
