@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using Skill = SkillCalculations.Skill;
 
 public class Creature : MonoBehaviour {
 	public CreatureTemplate template;

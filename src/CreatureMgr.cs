@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using SkillType = SkillCalculations.Skill;
 
 public class CreatureMgr : MonoBehaviour {
 	
@@ -898,6 +899,7 @@ public class CreatureMgr : MonoBehaviour {
 		for (int i = 0; i < 4; i++) {
 			if (borders[i] && c.parentTile.parentCard.neighbours[i] == null) {
 				GameObject go = (GameObject)Instantiate(arrowTemplate, c.parentTile.parentCard.transform.position, Quaternion.Euler(0, i * 90, 0));
+				go.SetActiveRecursively(true);
 				// The arrow sits 0.75 card sizes out from the card centre in its direction.
 				go.transform.Translate(Vector3.forward * CardMgr.i.cardSize * 0.75f, Space.Self);
 				go.name = "Arrow " + i;
@@ -971,6 +973,7 @@ public class CreatureMgr : MonoBehaviour {
 		}
 		else if (c.saveData.magicShieldCounter > 0 && c.magicShieldEffect == null) {
 			c.magicShieldEffect = (GameObject)Instantiate(shieldEffect);
+			c.magicShieldEffect.SetActiveRecursively(true);
 			c.magicShieldEffect.transform.position = c.transform.position;
 			c.magicShieldEffect.transform.parent = c.transform;
 		}
@@ -984,6 +987,7 @@ public class CreatureMgr : MonoBehaviour {
 		}
 		else if (c.saveData.poisonCounter > 0 && c.poisonEffect == null) {
 			c.poisonEffect = (GameObject)Instantiate(i.poisonEffect);
+			c.poisonEffect.SetActiveRecursively(true);
 			c.poisonEffect.transform.position = c.transform.position;
 			c.poisonEffect.transform.parent = c.transform;
 		}
@@ -1000,6 +1004,7 @@ public class CreatureMgr : MonoBehaviour {
 		}
 		else if (c.saveData.invisibilityCounter > 0 && c.invisibilityEffect == null) {
 			c.invisibilityEffect = (GameObject)Instantiate(i.invisibilityEffect);
+			c.invisibilityEffect.SetActiveRecursively(true);
 			c.invisibilityEffect.transform.position = c.transform.position;
 			c.invisibilityEffect.transform.parent = c.transform;
 		}
@@ -1013,18 +1018,21 @@ public class CreatureMgr : MonoBehaviour {
 	public void CreateEffects(Creature c) {
 		if (c.saveData.magicShieldCounter > 0 && c.magicShieldEffect == null) {
 			c.magicShieldEffect = (GameObject)Instantiate(shieldEffect);
+			c.magicShieldEffect.SetActiveRecursively(true);
 			c.magicShieldEffect.transform.position = c.transform.position;
 			c.magicShieldEffect.transform.parent = c.transform;
 		}
 		
 		if (c.saveData.poisonCounter > 0 && c.poisonEffect == null) {
 			c.poisonEffect = (GameObject)Instantiate(i.poisonEffect);
+			c.poisonEffect.SetActiveRecursively(true);
 			c.poisonEffect.transform.position = c.transform.position;
 			c.poisonEffect.transform.parent = c.transform;
 		}
 		
 		if (c.saveData.invisibilityCounter > 0 && c.invisibilityEffect == null) {
 			c.invisibilityEffect = (GameObject)Instantiate(i.invisibilityEffect);
+			c.invisibilityEffect.SetActiveRecursively(true);
 			c.invisibilityEffect.transform.position = c.transform.position;
 			c.invisibilityEffect.transform.parent = c.transform;
 		}

@@ -135,6 +135,7 @@ public class DecorationMgr : MonoBehaviour
 
         DecorationTemplate dt = decorationTemplates[n];
         GameObject go = (GameObject)Instantiate(dt.gameObject);
+        go.SetActiveRecursively(true);
         go.name = dt.name;
         // Each step is a quarter turn about the vertical axis, so 0..3 maps to 0, 90, 180 or 270
         // degrees.
@@ -164,13 +165,13 @@ public class DecorationMgr : MonoBehaviour
                 // 3 left
                 List<int> orientations = new List<int>();
 
-                if (t.neighbours[0] != null && t.neighbours[0].type != Tile.Type.None)
+                if (t.neighbours[0] != null && t.neighbours[0].type != TileType.None)
                     orientations.Add(0);
-                if (t.neighbours[1] != null && t.neighbours[1].type != Tile.Type.None)
+                if (t.neighbours[1] != null && t.neighbours[1].type != TileType.None)
                     orientations.Add(1);
-                if (t.neighbours[2] != null && t.neighbours[2].type != Tile.Type.None)
+                if (t.neighbours[2] != null && t.neighbours[2].type != TileType.None)
                     orientations.Add(2);
-                if (t.neighbours[3] != null && t.neighbours[3].type != Tile.Type.None)
+                if (t.neighbours[3] != null && t.neighbours[3].type != TileType.None)
                     orientations.Add(3);
 
                 // Torches face only sides with a real neighbouring tile; if no neighbour

@@ -20,6 +20,7 @@ public class Effects
 			if (impact > 0)
 			{
 				GameObject cloud = (GameObject) Object.Instantiate(CreatureMgr.i.poisonCloudEffect);
+				cloud.SetActiveRecursively(true);
 				cloud.transform.position = c.transform.position + Vector3.up * 0.75f;
 				List<Creature> everyone = c.Aware();
 				foreach (Creature c2 in everyone)

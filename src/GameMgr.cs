@@ -745,6 +745,7 @@ public class GameMgr : MonoBehaviour
     go.name = "Message " + text;
     go.guiText.text = text;
     go.guiText.fontSize = fontMessagesHeight;
+    go.SetActiveRecursively(true);
     ShortMessage mes = go.AddComponent<ShortMessage>();
     mes.position = startPos;
     mes.seconds = seconds;

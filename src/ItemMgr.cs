@@ -244,9 +244,10 @@ public class ItemMgr : MonoBehaviour
 	public GameObject CreateObjectForItem(Item i)
 	{
 		GameObject result = (GameObject) Instantiate(itemObject);
+		result.SetActiveRecursively(true);
 		Renderer r = result.GetComponentInChildren<Renderer>();
 		r.material.mainTexture = textures[i.template.pictureIndex];
-		result.SetLayer(LayerMask.NameToLayer("Items"));
+		Helpers.SetLayer(result, LayerMask.NameToLayer("Items"));
 		result.name = "Item " + i.GetName(0);
 		result.transform.eulerAngles += new Vector3(0, Random.value*360, 0);
 		i.gameObject = result;

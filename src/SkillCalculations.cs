@@ -3,6 +3,31 @@ using UnityEngine;
 public class SkillCalculations 
 {
 	/// <summary>
+	/// The 13 slots of Creature.skills. Names for one slot share its value: Steps is the walk length
+	/// shown as Speed, Rage reads Int and Invisibility reads Dodge.
+	/// </summary>
+	public enum Skill
+	{
+		Str = 0,
+		Dex = 1,
+		Int = 2,
+		MaxHealth = 3,
+		MaxMana = 4,
+		Blade = 5,
+		Blunt = 6,
+		Bow = 7,
+		Speed = 8,
+		Block = 9,
+		Dodge = 10,
+		Awareness = 11,
+		XpGiven = 12,
+		Count = 13,
+		Steps = Speed,
+		Rage = Int,
+		Invisibility = Dodge
+	}
+
+	/// <summary>
 	/// An invisible attacker always hits and loses invisibility. Otherwise accuracy, raised by
 	/// weapon skill and lowered by half the distance for ranged weapons, is rolled against dodge.
 	/// </summary>

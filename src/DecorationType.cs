@@ -1,0 +1,9 @@
+public enum DecorationType {
+	None,
+	Torch,
+	FountainHealth,
+	FountainMana,
+	Chest,
+	Ladder,
+	End
+}

@@ -1,0 +1,11 @@
+public enum ItemType {
+	Weapon,
+	Armour,
+	LightSource,
+	Food,
+	Book,
+	MagicPotion,
+	MagicScroll,
+	MagicRune,
+	Map
+}

@@ -1,0 +1,11 @@
+public enum MagicEffect {
+	CardDestroy,
+	CardRotate,
+	Poison,
+	ChangeHealth,
+	ChangeMana,
+	Shield,
+	ChangeSkill,
+	Invisibility,
+	Count
+}

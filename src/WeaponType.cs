@@ -1,0 +1,8 @@
+public enum WeaponType {
+	Slashing,
+	Blunt,
+	Bow,
+	DeadlyTouch,
+	MagicMissile,
+	Count
+}
