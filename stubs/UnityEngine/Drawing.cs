@@ -12,7 +12,7 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		public const float pixelsPerUnit = 30;
-		public const float height = 1000;
+		public const float height = 100;
 		public Color backgroundColor;
 
 		public static Camera main
