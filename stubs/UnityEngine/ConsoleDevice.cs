@@ -14,7 +14,7 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Runs commands until "quit" or the end of input. Each command but mouse, point and show
-		/// runs one frame.
+		/// runs one frame; click runs two, the press and the release.
 		/// </summary>
 		public static void Run(TextReader input, TextWriter output)
 		{
@@ -61,7 +61,9 @@ namespace UnityEngine
 				output.Write(Show());
 				return;
 			case "click":
-				Input.Press(KeyCode.Mouse0);
+				Input.Hold(KeyCode.Mouse0);
+				Loop.Frame(frameSeconds);
+				Input.Release(KeyCode.Mouse0);
 				break;
 			case "key":
 				Input.Press(Key(w[1]));

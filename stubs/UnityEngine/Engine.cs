@@ -126,19 +126,21 @@ namespace UnityEngine
 
 	/// <summary>
 	/// The game reads it; the host sets the mouse, presses, holds and releases keys and buttons, and
-	/// sets axes. A press is down for one frame.
+	/// sets axes. A press is down for one frame; a release is up for one frame.
 	/// </summary>
 	public static class Input
 	{
 		public static Vector3 mousePosition { get; set; }
 		static HashSet<KeyCode> held = new HashSet<KeyCode>();
 		static HashSet<KeyCode> down = new HashSet<KeyCode>();
+		static HashSet<KeyCode> up = new HashSet<KeyCode>();
 		static Dictionary<string, float> axes = new Dictionary<string, float>();
 
 		public static bool GetKey(KeyCode key) { return held.Contains(key) || down.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
 		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
+		internal static bool GetMouseButtonUp(int button) { return up.Contains(KeyCode.Mouse0 + button); }
 
 		public static float GetAxis(string axisName)
 		{
@@ -159,7 +161,8 @@ namespace UnityEngine
 
 		public static void Release(KeyCode key)
 		{
-			held.Remove(key);
+			if (held.Remove(key))
+				up.Add(key);
 		}
 
 		public static void SetAxis(string axisName, float value)
@@ -170,12 +173,14 @@ namespace UnityEngine
 		internal static void EndFrame()
 		{
 			down.Clear();
+			up.Clear();
 		}
 
 		internal static void Reset()
 		{
 			held.Clear();
 			down.Clear();
+			up.Clear();
 			axes.Clear();
 			mousePosition = Vector3.zero;
 		}

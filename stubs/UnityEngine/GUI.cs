@@ -1,5 +1,6 @@
 // Stands in for the Unity engine's immediate-mode GUI: each control drawn is recorded with its rect
-// on the screen, and a left press inside a button or toggle this frame clicks it.
+// on the screen, and a left button released inside a button or toggle this frame clicks it, as in
+// the engine.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -44,11 +45,11 @@ namespace UnityEngine
 			return onScreen;
 		}
 
-		// The first button or toggle under a left press this frame takes the click.
+		// The first button or toggle under the left button's release this frame takes the click.
 		static bool Clicked(Rect onScreen)
 		{
 			Vector2 mouse = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
-			if (used || !Input.GetMouseButtonDown(0) || !onScreen.Contains(mouse))
+			if (used || !Input.GetMouseButtonUp(0) || !onScreen.Contains(mouse))
 				return false;
 			used = true;
 			return true;
