@@ -75,7 +75,7 @@ namespace UnityEngine
 				Input.Release(Key(w[1]));
 				break;
 			case "axis":
-				Input.SetAxis(w[1], Number(w[2]));
+				Input.SetAxis(string.Join(" ", w, 1, w.Length - 2), Number(w[w.Length - 1]));
 				break;
 			default:
 				throw new ArgumentException(w[0]);

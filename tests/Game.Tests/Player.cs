@@ -58,6 +58,11 @@ public class Player
 	{
 		GUI.Control c = Control(text);
 		Assert.True(c != null, "no control " + text);
+		Press(c);
+	}
+
+	public void Press(GUI.Control c)
+	{
 		Do(string.Format("mouse {0} {1}", c.rect.x + c.rect.width / 2, c.rect.y + c.rect.height / 2), "wait 0.03", "click");
 	}
 
