@@ -21,6 +21,7 @@ public class NewGameTests
 		Assert.Contains(p.Hero.currentArmour, a => a != null && a.template == ItemMgr.i.itemTemplates[10]);
 		Assert.Equal(new[] { 0, 10, 15, 18 }, p.Hero.inventory.items.Select(i => ItemMgr.i.itemTemplates.IndexOf(i.template)).OrderBy(i => i));
 		Assert.Equal(3, card.tiles.Sum(t => t.GetItemCount()));
+		Assert.All(card.tiles.Where(t => t.items != null), t => Assert.Equal(t.worldPos.z, t.items[0].gameObject.transform.position.z, 3));
 		Assert.True(PlayerPrefs.HasKey("pitmanSave"));
 		Assert.NotNull(p.Control("OK!"));
 		p.Do("key H");

@@ -105,3 +105,25 @@ public class WorldTests
 		Assert.Equal(2, CardMgr.i.cards.Count);
 	}
 }
+
+public class StoryTests
+{
+	[Fact]
+	public void TheLastExplorationCardsCarryTheStoryAndTheLadder()
+	{
+		Player p = new Player(16);
+		p.NewGame();
+		p.WaitForTurn();
+		GameSave.data.dungeonCards = 3;
+		Card first = CardMgr.i.cards[new Position(0, 0)];
+		for (int side = 0; side < 3; side++)
+		{
+			Assert.True(GameMgr.i.ExtentLevel(first, side, 2));
+			p.Do("wait 2.5");
+		}
+		Assert.False(GameMgr.i.ExtentLevel(first, 3, 2));
+		Assert.Contains(CreatureMgr.i.creatures, c => c.name == "Old Hermit" && !c.saveData.hostile);
+		Assert.Contains(ItemMgr.i.items, i => i.GetName(0) == "Miner's Diary");
+		Assert.Contains(DecorationMgr.i.usableDecos, d => d.template.type == DecorationType.Ladder && d.parentTile.parentCard.isImportant);
+	}
+}
