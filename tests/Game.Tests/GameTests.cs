@@ -6,19 +6,6 @@ using Xunit;
 
 public class GameTests
 {
-	static Player Ready(int seed)
-	{
-		Player p = new Player(seed);
-		p.NewGame();
-		p.WaitForTurn();
-		return p;
-	}
-
-	static string Where(Tile t)
-	{
-		return string.Format("{0},{1}:{2},{3}", t.parentCard.position.x, t.parentCard.position.y, t.position.x, t.position.y);
-	}
-
 	/// <summary>
 	/// What a player sees of the dungeon: cards, creatures, items, decorations and the camera's turn.
 	/// </summary>
@@ -28,11 +15,11 @@ public class GameTests
 		foreach (Card c in CardMgr.i.cards.Values.OrderBy(c => c.position.x * 100 + c.position.y))
 			sb.AppendFormat("card {0},{1} {2} {3}\n", c.position.x, c.position.y, c.rotation, c.template.tiles);
 		foreach (Creature c in CreatureMgr.i.creatures)
-			sb.AppendFormat("{0} {1} level {2} health {3} skills {4}\n", c.name, Where(c.parentTile), c.saveData.level, c.saveData.health, string.Join(" ", c.skills));
-		foreach (string item in ItemMgr.i.items.Select(i => string.Format("{0} {1} {2} {3}\n", i.GetName(9), i.parentTile != null ? Where(i.parentTile) : i.parentInventory.parentCreature.name, i.impact, i.parentInventory != null && i.parentInventory.parentCreature.HasEquipped(i))).OrderBy(s => s))
+			sb.AppendFormat("{0} {1} level {2} health {3} skills {4}\n", c.name, Player.Where(c.parentTile), c.saveData.level, c.saveData.health, string.Join(" ", c.skills));
+		foreach (string item in ItemMgr.i.items.Select(i => string.Format("{0} {1} {2} {3}\n", i.GetName(9), i.parentTile != null ? Player.Where(i.parentTile) : i.parentInventory.parentCreature.name, i.impact, i.parentInventory != null && i.parentInventory.parentCreature.HasEquipped(i))).OrderBy(s => s))
 			sb.Append(item);
 		foreach (UsableDecoration d in DecorationMgr.i.usableDecos)
-			sb.AppendFormat("{0} {1} {2}\n", d.name, Where(d.parentTile), d.saveData.wasUsed);
+			sb.AppendFormat("{0} {1} {2}\n", d.name, Player.Where(d.parentTile), d.saveData.wasUsed);
 		sb.AppendFormat("camera {0:0.0}\n", GameSave.data.cameraRotation);
 		return sb.ToString();
 	}
@@ -40,17 +27,11 @@ public class GameTests
 	[Fact]
 	public void ContinueBringsTheSavedDungeonBackAndShiftStartsAnew()
 	{
-		Player p = Ready(31);
-		p.Place(p.Hero, p.At(2, 0));
-		p.Do("key R");
+		Player p = Player.Ready(31);
+		p.ExploreNorth();
 		p.WaitForTurn();
-		p.Do("point 0 3.75", "wait 0.1", "click", "wait 3");
-		p.WaitForTurn();
-		Tile corner = CardMgr.i.cards[new Position(0, 0)].GetRandomFreeTile(true);
-		DecorationMgr.i.CreateDecoration(4, corner);
-		p.Place(p.Hero, corner.GetRandomFloorNeighbour(true));
-		p.ClickOn(corner);
-		p.Do("wait 1", "hold Mouse1", "axis Mouse X 2", "wait 0.2", "release Mouse1", "axis Mouse X 0");
+		p.UseDecoration(4);
+		p.Do("wait 0.5", "hold Mouse1", "axis Mouse X 2", "wait 0.2", "release Mouse1", "axis Mouse X 0");
 		p.WaitForTurn();
 		p.Do("key R");
 		p.WaitForTurn();
@@ -75,7 +56,7 @@ public class GameTests
 	[Fact]
 	public void DeathShowsTheTextAndStartsAgain()
 	{
-		Player p = Ready(32);
+		Player p = Player.Ready(32);
 		p.Hero.saveData.poisonCounter = 3;
 		p.Hero.saveData.poisonImpact = 100;
 		p.Do("key R", "wait 3");
@@ -92,7 +73,7 @@ public class GameTests
 	[Fact]
 	public void LevelUpAsksForAnAttributeAndThreeSkillPoints()
 	{
-		Player p = Ready(33);
+		Player p = Player.Ready(33);
 		p.Hero.GiveExperience(8);
 		p.Do("wait 0.1");
 		Assert.Equal(2, p.Hero.saveData.level);
@@ -115,7 +96,7 @@ public class GameTests
 	[Fact]
 	public void TheCameraPansTurnsZoomsAndFollows()
 	{
-		Player p = Ready(34);
+		Player p = Player.Ready(34);
 		p.Do("axis Horizontal 1", "wait 0.5", "axis Horizontal 0");
 		Assert.True(Camera.main.LookPoint().x > 1);
 		p.Do("hold LeftShift", "axis Horizontal 1", "wait 0.2", "axis Horizontal 0", "release LeftShift");
@@ -135,7 +116,7 @@ public class GameTests
 	[Fact]
 	public void HelpAndMusicToggle()
 	{
-		Player p = Ready(35);
+		Player p = Player.Ready(35);
 		p.Do("key H");
 		StringWriter output = new StringWriter();
 		System.IO.TextWriter console = System.Console.Out;
@@ -155,7 +136,7 @@ public class GameTests
 	[Fact]
 	public void ThePanelsShowTheHerosState()
 	{
-		Player p = Ready(36);
+		Player p = Player.Ready(36);
 		Assert.NotNull(p.Control("Dungeon Level: 1 | Exploration Cards: 20"));
 		Assert.NotNull(p.Control("Level 1\nXP: 0/8\nH: 10/10\nM: 10/10\n"));
 		Assert.NotNull(p.Control("Block: 1(+" + p.Hero.ArmourPower() + ")\nSpeed: 2\nDodge: 1\n"));
@@ -179,7 +160,7 @@ public class GameTests
 	[Fact]
 	public void MessagesRiseFadeAndGo()
 	{
-		Player p = Ready(37);
+		Player p = Player.Ready(37);
 		p.Do("key R");
 		ShortMessage message = (ShortMessage)Object.FindObjectsOfType(typeof(ShortMessage)).First(m => ((ShortMessage)m).content == "Wait a turn ...");
 		p.Do("wait 0.1");

@@ -3,14 +3,6 @@ using Xunit;
 
 public class ItemTests
 {
-	static Player Ready(int seed)
-	{
-		Player p = new Player(seed);
-		p.NewGame();
-		p.WaitForTurn();
-		return p;
-	}
-
 	/// <summary>
 	/// Gives the hero an item of the template, selects its icon and presses the verb.
 	/// </summary>
@@ -28,7 +20,7 @@ public class ItemTests
 	[Fact]
 	public void FloorItemsArePickedUpUntilTooHeavyAndDroppedUntilNoRoom()
 	{
-		Player p = Ready(21);
+		Player p = Player.Ready(21);
 		Item map = ItemMgr.i.CreateItem(21, p.Hero.parentTile, 1);
 		p.Do("wait 0.1");
 		Assert.NotNull(p.Control("Items on floor:"));
@@ -64,7 +56,7 @@ public class ItemTests
 	[Fact]
 	public void WeaponsAndArmourEquipIntoTheirSlots()
 	{
-		Player p = Ready(22);
+		Player p = Player.Ready(22);
 		Item mace = Use(p, 1, "equip");
 		Assert.Same(mace, p.Hero.currentWeapon);
 		Item boots = Use(p, 8, "equip");
@@ -79,7 +71,7 @@ public class ItemTests
 	[Fact]
 	public void FoodLightBookAndMapWork()
 	{
-		Player p = Ready(23);
+		Player p = Player.Ready(23);
 		p.Hero.saveData.full = 40;
 		int carried = p.Hero.inventory.GetCount();
 		Use(p, 15, "consume");
@@ -102,7 +94,7 @@ public class ItemTests
 	[Fact]
 	public void PotionsScrollsAndRunesCastTheirEffects()
 	{
-		Player p = Ready(24);
+		Player p = Player.Ready(24);
 		p.Hero.saveData.health = 1;
 		Use(p, 11, "use");
 		Assert.True(p.Hero.saveData.health > 1);
@@ -126,7 +118,7 @@ public class ItemTests
 	[Fact]
 	public void CardSpellsDestroyOrTurnAPickedCard()
 	{
-		Player p = Ready(25);
+		Player p = Player.Ready(25);
 		Card card = CardMgr.i.CreateCard(1, 1, 0, 0);
 		Use(p, 17, "use");
 		Assert.Equal("PICK A CARD TO ROTATE IT!", p.Control("PICK A CARD TO ROTATE IT!").text);

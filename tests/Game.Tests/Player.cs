@@ -21,6 +21,22 @@ public class Player
 	}
 
 	/// <summary>
+	/// A new game, at the hero's first turn.
+	/// </summary>
+	public static Player Ready(int seed)
+	{
+		Player p = new Player(seed);
+		p.NewGame();
+		p.WaitForTurn();
+		return p;
+	}
+
+	public static string Where(Tile t)
+	{
+		return string.Format("{0},{1}:{2},{3}", t.parentCard.position.x, t.parentCard.position.y, t.position.x, t.position.y);
+	}
+
+	/// <summary>
 	/// Builds the scene again, as a new run of the game with the same preferences file.
 	/// </summary>
 	public void Load(int seed)
@@ -114,6 +130,31 @@ public class Player
 	{
 		CreatureMgr.i.SetOnTile(c, t);
 		c.transform.position = t.worldPos;
+	}
+
+	/// <summary>
+	/// Puts a decoration of the template on a free corner of the first card, with the hero next to
+	/// it, and clicks it.
+	/// </summary>
+	public UsableDecoration UseDecoration(int template)
+	{
+		Tile corner = CardMgr.i.cards[new Position(0, 0)].GetRandomFreeTile(true);
+		DecorationMgr.i.CreateDecoration(template, corner);
+		Place(Hero, corner.GetRandomFloorNeighbour(true));
+		ClickOn(corner);
+		Do("wait 0.5");
+		return corner.usableDecoration;
+	}
+
+	/// <summary>
+	/// Stands the hero on the first card's +z opening for a turn, then clicks the arrow beyond it.
+	/// </summary>
+	public void ExploreNorth()
+	{
+		Place(Hero, At(2, 0));
+		Do("key R");
+		WaitForTurn();
+		Do("point 0 3.75", "wait 0.1", "click", "wait 3");
 	}
 
 	public Creature Spawn(int template, Tile t, bool hostile)

@@ -4,18 +4,10 @@ using Xunit;
 
 public class RuleTests
 {
-	static Player Ready(int seed)
-	{
-		Player p = new Player(seed);
-		p.NewGame();
-		p.WaitForTurn();
-		return p;
-	}
-
 	[Fact]
 	public void PathsGoAroundBlockedTilesAndFlyersCrossTheAbyss()
 	{
-		Player p = Ready(41);
+		Player p = Player.Ready(41);
 		// The pit card: XX,XX / XOO.X / ,,,,, / X.;:X / XX,XX
 		Card pit = CardMgr.i.CreateCard(2, 1, 0, 0);
 		Tile[] path;
@@ -39,7 +31,7 @@ public class RuleTests
 	[Fact]
 	public void TheMousePicksTheTileUnderItOnACardTurnedAnyWay()
 	{
-		Player p = Ready(42);
+		Player p = Player.Ready(42);
 		for (int rotation = 0; rotation < 4; rotation++)
 		{
 			Card card = CardMgr.i.CreateCard(2, rotation + 1, 1, rotation);
@@ -60,7 +52,7 @@ public class RuleTests
 	[Fact]
 	public void ATurnedCardKeepsWhatStandsOnItThroughAReload()
 	{
-		Player p = Ready(43);
+		Player p = Player.Ready(43);
 		Card card = CardMgr.i.cards[new Position(0, 0)];
 		Tile heroTile = p.Hero.parentTile;
 		Creature rat = p.Spawn(1, p.At(4, 2), true);
@@ -75,7 +67,7 @@ public class RuleTests
 		Assert.NotEqual(heroAt, p.Hero.transform.position);
 		Assert.Same(rat.parentTile, p.At(rat.parentTile.position.x, rat.parentTile.position.y));
 		Assert.Same(card.rotatedTiles[2 + 5 * 3], card.rotatedTiles[2 + 5 * 2].neighbours[2]);
-		string[] before = { Where(p.Hero.parentTile), Where(rat.parentTile), Where(mace.parentTile), Where(entrance) };
+		string[] before = { Player.Where(p.Hero.parentTile), Player.Where(rat.parentTile), Player.Where(mace.parentTile), Player.Where(entrance) };
 		p.Hero.Sleep();
 		rat.Sleep();
 		GameSave.Save();
@@ -87,18 +79,13 @@ public class RuleTests
 		Assert.Equal((turns + 3) % 4, card.rotation);
 		Creature ratAgain = CreatureMgr.i.creatures.First(c => c.name == "Rat");
 		Item maceAgain = ItemMgr.i.items.First(i => i.template.name == "Mace");
-		Assert.Equal(before, new[] { Where(p.Hero.parentTile), Where(ratAgain.parentTile), Where(maceAgain.parentTile), Where(card.tiles.First(t => t.hasDecoration)) });
-	}
-
-	static string Where(Tile t)
-	{
-		return t.position.x + "," + t.position.y;
+		Assert.Equal(before, new[] { Player.Where(p.Hero.parentTile), Player.Where(ratAgain.parentTile), Player.Where(maceAgain.parentTile), Player.Where(card.tiles.First(t => t.hasDecoration)) });
 	}
 
 	[Fact]
 	public void LevelsReplayFromTheirSeedOnReload()
 	{
-		Player p = Ready(44);
+		Player p = Player.Ready(44);
 		Creature goblin = CreatureMgr.i.CreateCreature(2, p.At(4, 2), 3);
 		int[] skills = (int[])goblin.skills.Clone();
 		int level = goblin.saveData.level;
@@ -121,7 +108,7 @@ public class RuleTests
 	[Fact]
 	public void EquippingFillsOneSlotAKind()
 	{
-		Player p = Ready(45);
+		Player p = Player.Ready(45);
 		Creature hero = p.Hero;
 		Item sword = hero.currentWeapon;
 		Item mace = ItemMgr.i.CreateItem(1, hero, 1);
@@ -150,7 +137,7 @@ public class RuleTests
 	[Fact]
 	public void HungerHurtsAndBigMealsHeal()
 	{
-		Player p = Ready(46);
+		Player p = Player.Ready(46);
 		Creature hero = p.Hero;
 		hero.saveData.health = 5;
 		hero.saveData.full = 1;
@@ -177,7 +164,7 @@ public class RuleTests
 	[Fact]
 	public void HitsAndDamageFollowTheWeapon()
 	{
-		Player p = Ready(47);
+		Player p = Player.Ready(47);
 		Creature hero = p.Hero;
 		p.Place(hero, p.At(0, 2));
 		Creature rat = p.Spawn(1, p.At(1, 2), true);
@@ -219,7 +206,7 @@ public class RuleTests
 	[Fact]
 	public void MagicNamesRevealMoreWithIntelligence()
 	{
-		Player p = Ready(48);
+		Player p = Player.Ready(48);
 		Item potion = ItemMgr.i.CreateItem(11, p.Hero, 2);
 		Assert.Equal("Potion", potion.GetName(2));
 		Assert.Equal("Healing Potion", potion.GetName(3));

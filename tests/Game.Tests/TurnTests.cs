@@ -3,18 +3,10 @@ using Xunit;
 
 public class TurnTests
 {
-	static Player Ready(int seed)
-	{
-		Player p = new Player(seed);
-		p.NewGame();
-		p.WaitForTurn();
-		return p;
-	}
-
 	[Fact]
 	public void WalkShowsThePathAndHopsAtMostSpeedTiles()
 	{
-		Player p = Ready(2);
+		Player p = Player.Ready(2);
 		p.Place(p.Hero, p.At(0, 2));
 		p.Point(p.At(4, 2));
 		p.Do("wait 0.1");
@@ -33,7 +25,7 @@ public class TurnTests
 	[Fact]
 	public void AnAwareMonsterWalksUpAndAttacks()
 	{
-		Player p = Ready(3);
+		Player p = Player.Ready(3);
 		p.Place(p.Hero, p.At(0, 2));
 		Creature rat = p.Spawn(1, p.At(4, 2), true);
 		p.Do("key R", "wait 2");
@@ -47,7 +39,7 @@ public class TurnTests
 	[Fact]
 	public void MeleeKillGivesExperienceAndDropsItems()
 	{
-		Player p = Ready(4);
+		Player p = Player.Ready(4);
 		p.Place(p.Hero, p.At(0, 2));
 		Creature rat = p.Spawn(1, p.At(1, 2), true);
 		Item loot = ItemMgr.i.CreateItem(1, rat, 1);
@@ -67,7 +59,7 @@ public class TurnTests
 	[Fact]
 	public void RangedAttackNeedsASightLine()
 	{
-		Player p = Ready(5);
+		Player p = Player.Ready(5);
 		p.Place(p.Hero, p.At(0, 2));
 		p.Hero.Equip(ItemMgr.i.CreateItem(2, p.Hero, 1));
 		Creature rat = p.Spawn(1, p.At(3, 2), true);
@@ -89,7 +81,7 @@ public class TurnTests
 	[Fact]
 	public void MagicMissileWithoutManaSaysSo()
 	{
-		Player p = Ready(5);
+		Player p = Player.Ready(5);
 		p.Place(p.Hero, p.At(0, 2));
 		p.Hero.Equip(ItemMgr.i.CreateItem(4, p.Hero, 1));
 		p.Hero.saveData.mana = 0;
@@ -102,7 +94,7 @@ public class TurnTests
 	[Fact]
 	public void TalkingShowsTheStoryText()
 	{
-		Player p = Ready(6);
+		Player p = Player.Ready(6);
 		p.Place(p.Hero, p.At(0, 2));
 		Creature hermit = p.Spawn(5, p.At(1, 2), false);
 		hermit.saveData.storyIndex = 0;
@@ -116,7 +108,7 @@ public class TurnTests
 	[Fact]
 	public void RestPassesTheTurn()
 	{
-		Player p = Ready(7);
+		Player p = Player.Ready(7);
 		p.Do("key R");
 		Assert.Contains("Wait a turn ...", p.Messages());
 		Assert.False(p.Hero.acting);

@@ -3,47 +3,25 @@ using Xunit;
 
 public class WorldTests
 {
-	static Player Ready(int seed)
-	{
-		Player p = new Player(seed);
-		p.NewGame();
-		p.WaitForTurn();
-		return p;
-	}
-
-	/// <summary>
-	/// Puts a decoration of the template on a free corner of the first card, with the hero next to
-	/// it, and clicks it.
-	/// </summary>
-	static UsableDecoration Use(Player p, int template)
-	{
-		Tile corner = CardMgr.i.cards[new Position(0, 0)].GetRandomFreeTile(true);
-		DecorationMgr.i.CreateDecoration(template, corner);
-		p.Place(p.Hero, corner.GetRandomFloorNeighbour(true));
-		p.ClickOn(corner);
-		p.Do("wait 0.5");
-		return corner.usableDecoration;
-	}
-
 	[Fact]
 	public void FountainsRestoreHealthAndMana()
 	{
-		Player p = Ready(11);
+		Player p = Player.Ready(11);
 		p.Hero.saveData.health = 2;
 		p.Hero.saveData.mana = 1;
-		Use(p, 2);
+		p.UseDecoration(2);
 		Assert.Equal(7, p.Hero.saveData.health);
 		p.WaitForTurn();
-		Use(p, 3);
+		p.UseDecoration(3);
 		Assert.Equal(6, p.Hero.saveData.mana);
 	}
 
 	[Fact]
 	public void AChestDropsItemsOnceThenIsEmpty()
 	{
-		Player p = Ready(12);
+		Player p = Player.Ready(12);
 		int before = ItemMgr.i.items.Count;
-		UsableDecoration chest = Use(p, 4);
+		UsableDecoration chest = p.UseDecoration(4);
 		Assert.True(ItemMgr.i.items.Count >= before + 2);
 		Assert.True(chest.saveData.wasUsed);
 		p.WaitForTurn();
@@ -57,9 +35,9 @@ public class WorldTests
 	[Fact]
 	public void TheLadderTakesTheHeroAndInventoryDown()
 	{
-		Player p = Ready(13);
+		Player p = Player.Ready(13);
 		int carried = p.Hero.inventory.GetCount();
-		Use(p, 5);
+		p.UseDecoration(5);
 		p.Do("wait 3");
 		Assert.Equal(2, GameSave.data.dungeonLevel);
 		Assert.Equal("The Deep Halls", CardMgr.i.nameOfLevel);
@@ -72,8 +50,8 @@ public class WorldTests
 	[Fact]
 	public void TheEndShowsTheClosingTextAndGoesOn()
 	{
-		Player p = Ready(14);
-		Use(p, 6);
+		Player p = Player.Ready(14);
+		p.UseDecoration(6);
 		Assert.True(GameMgr.i.gameWon);
 		Assert.Contains(GUI.controls, c => c.text.StartsWith("YOU TOUCH THE BAPTISTERY"));
 		p.Press("HUH!?");
@@ -85,11 +63,8 @@ public class WorldTests
 	[Fact]
 	public void AnArrowOnTheEdgeAddsACardUntilTheCardsRunOut()
 	{
-		Player p = Ready(15);
-		p.Place(p.Hero, p.At(2, 0));
-		p.Do("key R");
-		p.WaitForTurn();
-		p.Do("point 0 3.75", "wait 0.1", "click", "wait 3");
+		Player p = Player.Ready(15);
+		p.ExploreNorth();
 		Assert.Equal(2, CardMgr.i.cards.Count);
 		Assert.Equal(19, GameSave.data.dungeonCards);
 		Card added = CardMgr.i.cards[new Position(0, 1)];
@@ -111,9 +86,7 @@ public class StoryTests
 	[Fact]
 	public void TheLastExplorationCardsCarryTheStoryAndTheLadder()
 	{
-		Player p = new Player(16);
-		p.NewGame();
-		p.WaitForTurn();
+		Player p = Player.Ready(16);
 		GameSave.data.dungeonCards = 3;
 		Card first = CardMgr.i.cards[new Position(0, 0)];
 		for (int side = 0; side < 3; side++)
