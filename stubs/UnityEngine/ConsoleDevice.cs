@@ -14,10 +14,13 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Runs commands until "quit" or the end of input. Each command but mouse, point and show
-		/// runs one frame; click runs two, the press and the release.
+		/// runs one frame; click runs three: the mouse settles where it was moved, as a real mouse
+		/// passes frames on its way, then the press and the release.
 		/// </summary>
 		public static void Run(TextReader input, TextWriter output)
 		{
+			// The first frame, so that the screen shows something before any command.
+			Loop.Frame(frameSeconds);
 			string line;
 			while ((line = input.ReadLine()) != null)
 			{
@@ -61,6 +64,7 @@ namespace UnityEngine
 				output.Write(Show());
 				return;
 			case "click":
+				Loop.Frame(frameSeconds);
 				Input.Hold(KeyCode.Mouse0);
 				Loop.Frame(frameSeconds);
 				Input.Release(KeyCode.Mouse0);

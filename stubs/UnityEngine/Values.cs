@@ -75,7 +75,6 @@ namespace UnityEngine
 		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
 		public override bool Equals(object o) { return o is Vector3 && this == (Vector3)o; }
 		public override int GetHashCode() { return x.GetHashCode() ^ y.GetHashCode() << 2 ^ z.GetHashCode() >> 2; }
-		public override string ToString() { return string.Format("({0:0.0}, {1:0.0}, {2:0.0})", x, y, z); }
 	}
 
 	/// <summary>
@@ -212,13 +211,11 @@ namespace UnityEngine
 	/// </summary>
 	public static class Random
 	{
-		static int currentSeed = Environment.TickCount;
-		static System.Random generator = new System.Random(currentSeed);
+		static System.Random generator = new System.Random();
 
 		public static int seed
 		{
-			get { return currentSeed; }
-			set { currentSeed = value; generator = new System.Random(value); }
+			set { generator = new System.Random(value); }
 		}
 
 		/// <summary>
@@ -245,7 +242,6 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None = 0,
 		F = 102,
 		H = 104,
 		M = 109,

@@ -122,7 +122,7 @@ public class ItemTests
 		Card card = CardMgr.i.CreateCard(1, 1, 0, 0);
 		Use(p, 17, "use");
 		Assert.Equal("PICK A CARD TO ROTATE IT!", p.Control("PICK A CARD TO ROTATE IT!").text);
-		p.Do("point 5 1", "wait 0.1", "click", "wait 2");
+		p.Do("point 5 1", "click", "wait 2");
 		Assert.NotEqual(0, card.rotation);
 		Assert.Equal(card.rotation, GameSave.data.cards.Find(c => c.x == 1).rotation);
 		Assert.False(CardMgr.i.isPicking);
@@ -131,7 +131,7 @@ public class ItemTests
 		card.isImportant = true;
 		Use(p, 16, "use");
 		Assert.NotNull(p.Control("PICK A CARD TO DESTROY IT!"));
-		p.Do("point 5 1", "wait 0.1", "click", "wait 2");
+		p.Do("point 5 1", "click", "wait 2");
 		Assert.Equal(2, CardMgr.i.cards.Count);
 
 		p.WaitForTurn();
@@ -139,7 +139,7 @@ public class ItemTests
 		p.Press("item 16");
 		p.Do("wait 0.1");
 		p.Press("use");
-		p.Do("point 5 1", "wait 0.1", "click", "wait 2");
+		p.Do("point 5 1", "click", "wait 2");
 		Assert.Single(CardMgr.i.cards);
 		Assert.True(card == null);
 		Assert.Null(p.At(4, 2).neighbours[1]);

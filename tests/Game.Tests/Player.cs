@@ -79,7 +79,7 @@ public class Player
 
 	public void Press(GUI.Control c)
 	{
-		Do(string.Format("mouse {0} {1}", c.rect.x + c.rect.width / 2, c.rect.y + c.rect.height / 2), "wait 0.03", "click");
+		Do(string.Format("mouse {0} {1}", c.rect.x + c.rect.width / 2, c.rect.y + c.rect.height / 2), "click");
 	}
 
 	public void Point(Tile t)
@@ -93,7 +93,7 @@ public class Player
 	public void ClickOn(Tile t)
 	{
 		Point(t);
-		Do("wait 0.1", "click");
+		Do("click");
 	}
 
 	public Creature Hero { get { return GameMgr.i.mainCharacter; } }
@@ -154,7 +154,7 @@ public class Player
 		Place(Hero, At(2, 0));
 		Do("key R");
 		WaitForTurn();
-		Do("point 0 3.75", "wait 0.1", "click", "wait 3");
+		Do("point 0 3.75", "click", "wait 3");
 	}
 
 	public Creature Spawn(int template, Tile t, bool hostile)

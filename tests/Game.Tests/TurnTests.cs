@@ -65,7 +65,7 @@ public class TurnTests
 		Creature rat = p.Spawn(1, p.At(3, 2), true);
 		Creature blocker = p.Spawn(1, p.At(1, 2), true);
 		p.Point(p.At(3, 2));
-		p.Do("wait 0.1", "click", "wait 0.1");
+		p.Do("click", "wait 0.1");
 		Assert.Contains("Can't see enemy!", p.Messages());
 
 		CreatureMgr.i.RemoveCreature(blocker, true);
@@ -87,7 +87,7 @@ public class TurnTests
 		p.Hero.saveData.mana = 0;
 		p.Spawn(1, p.At(3, 2), true);
 		p.Point(p.At(3, 2));
-		p.Do("wait 0.1", "click", "wait 1.5");
+		p.Do("click", "wait 1.5");
 		Assert.Contains("Not enough mana!", p.Messages());
 	}
 

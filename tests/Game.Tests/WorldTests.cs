@@ -75,7 +75,7 @@ public class WorldTests
 		p.Do("key R");
 		p.WaitForTurn();
 		GameSave.data.dungeonCards = 0;
-		p.Do("point 3.75 0", "wait 0.1", "click", "wait 0.2");
+		p.Do("point 3.75 0", "click", "wait 0.2");
 		Assert.Contains("Further exploration\nnot possible!", p.Messages());
 		Assert.Equal(2, CardMgr.i.cards.Count);
 	}
