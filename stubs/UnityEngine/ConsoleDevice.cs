@@ -132,8 +132,9 @@ namespace UnityEngine
 					else
 					{
 						GameObject go = hit.collider.gameObject;
-						sb.Append(go.name.Length > 0 ? go.name[0] : '?');
-						string entry = string.Format("  {0} {1} at {2:0.0}, {3:0.0}", go.name.Length > 0 ? go.name[0] : '?', go.name, go.transform.position.x, go.transform.position.z);
+						char letter = go.name.Length > 0 ? go.name[0] : '?';
+						sb.Append(letter);
+						string entry = string.Format("  {0} {1} at {2:0.0}, {3:0.0}", letter, go.name, go.transform.position.x, go.transform.position.z);
 						if (!legend.Contains(entry))
 							legend.Add(entry);
 					}
