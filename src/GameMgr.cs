@@ -473,12 +473,13 @@ public class GameMgr : MonoBehaviour
             if(mainCharacter.parentTile.GetItemCount() < 5)
             {
               ItemMgr.i.SetOnTile(selectedItem, mainCharacter.parentTile);
-              // Dropped gear is also removed from the weapon slot and the five armour slots, so no
-              // equipped reference points at a floor item.
+              // Dropped gear is also removed from the weapon slot and the five armour slots and its
+              // saved equipped flag is cleared, so no equipped reference points at a floor item.
               if(selectedItem == mainCharacter.currentWeapon)
               {
                 mainCharacter.currentWeapon = null;
               }
+              selectedItem.saveData.equipped = false;
               for(int i = 0; i < 5; i++)
               {
                 if(selectedItem == mainCharacter.currentArmour[i])
@@ -957,7 +958,7 @@ public class GameMgr : MonoBehaviour
         {
           gameSave.Reset();
         }
-        if(gameSave.Load())
+        if(gameSave.Load() && GameSave.data.creatures.Exists(c => c.isControlledByPlayer))
         {
           ReloadData();
         }

@@ -33,6 +33,13 @@ public class GameTests
 		p.UseDecoration(4);
 		p.Do("wait 0.5", "hold Mouse1", "axis Mouse X 2", "wait 0.2", "release Mouse1", "axis Mouse X 0");
 		p.WaitForTurn();
+		// The sword is dropped and picked up again: carried, not equipped.
+		p.Press("item 0");
+		p.Do("wait 0.1");
+		p.Press("drop");
+		p.Do("wait 0.1");
+		p.Press("item 0");
+		p.Do("wait 0.1");
 		p.Do("key R");
 		p.WaitForTurn();
 		string saved = Dungeon();
@@ -43,6 +50,7 @@ public class GameTests
 		p.Press("Continue! (Hold Shift for Reset.)");
 		p.Do("wait 0.5");
 		Assert.Equal(saved, Dungeon());
+		Assert.Contains("Short Sword 100% Dwarf 1 False", saved);
 		Assert.Equal(GameSave.data.cameraRotation, Camera.main.transform.parent.eulerAngles.y, 1);
 
 		p.Load(99);
@@ -61,6 +69,16 @@ public class GameTests
 		p.Hero.saveData.poisonImpact = 100;
 		p.Do("key R", "wait 3");
 		Assert.True(p.Hero == null);
+		// Quit on the death screen: the save holds no hero, so Continue starts a new game.
+		p.Load(33);
+		p.Press("Continue! (Hold Shift for Reset.)");
+		p.Do("wait 3");
+		p.Press("OK!");
+		p.WaitForTurn();
+		Assert.True(p.Hero.saveData.isControlledByPlayer);
+		p.Hero.saveData.poisonCounter = 3;
+		p.Hero.saveData.poisonImpact = 100;
+		p.Do("key R", "wait 3");
 		Assert.Null(p.Control("... or start again!"));
 		p.Do("wait 2");
 		Assert.Contains(GUI.controls, c => c.text.StartsWith("CONGRATULATIONS!"));
