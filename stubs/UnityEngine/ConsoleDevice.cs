@@ -96,7 +96,9 @@ namespace UnityEngine
 		/// The GUI controls of the last frame, the texts of active GUIText objects, and a map of the
 		/// world around the view's centre, a character a unit, each cell what the pointer ray hits
 		/// there: a floor '.', high ground '#', low ground '_', any other object its name's first
-		/// letter, listed in the legend.
+		/// letter, listed in the legend. Where no object's letter stands, '+' marks a cell that a
+		/// triangle of a mesh without a collider covers (the path), '*' a cell along a line (the line
+		/// of sight).
 		/// </summary>
 		public static string Show()
 		{
@@ -113,6 +115,26 @@ namespace UnityEngine
 			int cx = (int)Math.Round(centre.x), cz = (int)Math.Round(centre.z);
 			int halfW = (int)(Screen.width / Camera.pixelsPerUnit / 2), halfH = (int)(Screen.height / Camera.pixelsPerUnit / 2);
 			List<string> legend = new List<string>();
+			Dictionary<(int, int), char> marks = new Dictionary<(int, int), char>();
+			foreach (Object o in Object.FindObjectsOfType(typeof(MeshFilter)))
+			{
+				MeshFilter f = (MeshFilter)o;
+				if (f.sharedMesh == null || f.GetComponent<Collider>() != null)
+					continue;
+				Vector3[] v = f.sharedMesh.vertices;
+				int[] t = f.sharedMesh.triangles;
+				// A triangle collapsed to a point covers nothing.
+				for (int i = 0; i + 2 < t.Length; i += 3)
+					if (!(v[t[i]] == v[t[i + 1]]))
+						marks[Cell(f.transform.position + Quaternion.Euler(f.transform.eulerAngles) * ((v[t[i]] + v[t[i + 1]] + v[t[i + 2]]) / 3))] = '+';
+			}
+			foreach (Object o in Object.FindObjectsOfType(typeof(LineRenderer)))
+			{
+				Vector3 a = ((LineRenderer)o).positions[0], b = ((LineRenderer)o).positions[1];
+				if (!(a == b))
+					for (float d = 0; d <= 1; d += 0.25f / Math.Max(1, (b - a).magnitude))
+						marks[Cell(Vector3.Lerp(a, b, d))] = '*';
+			}
 			sb.AppendLine(string.Format("Map: x {0} to {1} left to right, z {2} to {3} top to bottom", cx - halfW, cx + halfW, cz + halfH, cz - halfH));
 			sb.Append("     ");
 			for (int x = cx - halfW; x <= cx + halfW; x++)
@@ -125,7 +147,11 @@ namespace UnityEngine
 				{
 					RaycastHit hit;
 					Ray ray = new Ray(new Vector3(x, Camera.height, z), Vector3.down);
-					if (!Physics.Raycast(ray, out hit, 2 * Camera.height, ~(1 << LayerMask.NameToLayer("Ignore Raycast"))))
+					bool ground = !Physics.Raycast(ray, out hit, 2 * Camera.height, ~(1 << LayerMask.NameToLayer("Ignore Raycast"))) || hit.collider is MeshCollider;
+					char mark;
+					if (ground && marks.TryGetValue((x, z), out mark))
+						sb.Append(mark);
+					else if (hit.collider == null)
 						sb.Append(' ');
 					else if (hit.collider is MeshCollider)
 						sb.Append(hit.point.y >= 1 ? '#' : (hit.point.y < 0 ? '_' : '.'));
@@ -145,6 +171,11 @@ namespace UnityEngine
 			foreach (string entry in legend)
 				sb.AppendLine(entry);
 			return sb.ToString();
+		}
+
+		static (int, int) Cell(Vector3 p)
+		{
+			return ((int)Math.Round(p.x), (int)Math.Round(p.z));
 		}
 	}
 }
