@@ -49,8 +49,10 @@ public class Creature : MonoBehaviour {
 				i.saveData.equipped = false;
 				return 0;
 			}else{
-				if(currentWeapon != null)
+				if(currentWeapon != null){
 					inventory.MakeLast(currentWeapon);
+					currentWeapon.saveData.equipped = false;
+				}
 				// The equipped item moves to the front of the inventory and the item it replaces
 				// moves to the back.
 				currentWeapon = i;
@@ -68,8 +70,10 @@ public class Creature : MonoBehaviour {
 					i.saveData.equipped = false;
 					return 0;
 				}else{
-					if(currentArmour[(int)i.template.armourType] != null)
+					if(currentArmour[(int)i.template.armourType] != null){
 						inventory.MakeLast(currentArmour[(int)i.template.armourType]);
+						currentArmour[(int)i.template.armourType].saveData.equipped = false;
+					}
 					inventory.MakeFirst(i);
 					currentArmour[(int)i.template.armourType] = i;
 					i.saveData.equipped = true;

@@ -457,6 +457,9 @@ public class CreatureMgr : MonoBehaviour {
 		if (c.CarriesDistanceWeapon() && focusedCreature != null && focusedCreature.saveData.hostile != c.saveData.hostile) {
 			
 			HidePath();
+			// The path from before is dropped too, so a held press can't start a walk on it.
+			mayWalk = false;
+			currentPath = null;
 			//dont draw because distance attack has been casted before
 		}
 		else {

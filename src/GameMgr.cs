@@ -199,6 +199,7 @@ public class GameMgr : MonoBehaviour
 
     // Each level begins with a budget of 20 exploration cards for ExtentLevel.
     GameSave.data.dungeonCards = 20;
+    GameSave.data.storyContentPlaced.Clear();
 
     Card card = null;
     if(CardMgr.i.story.firstCard < 0)
@@ -790,6 +791,7 @@ public class GameMgr : MonoBehaviour
     {
       storyIndex = storyContentLeft[Random.Range(0, storyContentLeft.Count)];
       storyContentLeft.Remove(storyIndex);
+      GameSave.data.storyContentPlaced.Add(storyIndex);
 
       if(storyIndex == 0)
       {
@@ -1214,6 +1216,8 @@ public class GameMgr : MonoBehaviour
     mainCharacter.skills = GameSave.data.mainCharacterSkills;
     help = false;
     InitGame();
+    // The story slots already placed on this level are not drawn again.
+    storyContentLeft.RemoveAll(GameSave.data.storyContentPlaced.Contains);
     InitMusic();
     FocusCamera(mainCharacter.transform.position);
     camDummy.eulerAngles = new Vector3(0, GameSave.data.cameraRotation, 0);

@@ -23,6 +23,10 @@ public class GameSaveData
 	/// </summary>
 	public int dungeonLevel = -1;
 	public int dungeonCards = -1;
+	/// <summary>
+	/// The story slots that GameMgr has placed on the level so far.
+	/// </summary>
+	public List<int> storyContentPlaced = new List<int>();
 	
 	/// <summary>
 	/// Decorations, usable decorations and creatures refer to their card by cardX/cardY rather than

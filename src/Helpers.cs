@@ -152,8 +152,8 @@ class Helpers
 				if(Processed.Find(n => n.tile == tNeighbour) != null)
 					continue;
 				
-				// G is only the distance of this single step, not accumulated from the start.
-				int tentativeG = Position.GetSqrDistance(current.tile.absPosition, tNeighbour.absPosition);
+				// G is the cost from the start: the current node's G plus this step.
+				int tentativeG = current.G + Position.GetSqrDistance(current.tile.absPosition, tNeighbour.absPosition);
 				
 				Node nNeighbour = NotProcessed.Find(n => n.tile == tNeighbour);
 				if(nNeighbour == null)

@@ -183,8 +183,9 @@ public class ItemMgr : MonoBehaviour
 			i.impact = Random.Range(level, i.template.impact*level);
 			// A negative template value rolls on its magnitude and flips the sign: bonusMalus -2
 			// at level 3 gives -3 to -5.
-			i.bonusMalus = i.template.bonusMalus > 0 ? Random.Range(level, i.template.bonusMalus*level)
-			 : -Random.Range(level, Mathf.Abs(i.template.bonusMalus)*level);
+			if (i.template.bonusMalus != 0)
+				i.bonusMalus = i.template.bonusMalus > 0 ? Random.Range(level, i.template.bonusMalus*level)
+				 : -Random.Range(level, Mathf.Abs(i.template.bonusMalus)*level);
 		}
 		if (i.template.type == ItemType.MagicPotion
 		 || i.template.type == ItemType.MagicScroll

@@ -116,6 +116,7 @@ public class RuleTests
 		Assert.Same(mace, hero.inventory.items[0]);
 		Assert.Same(sword, hero.inventory.items.Last());
 		Assert.False(hero.HasEquipped(sword));
+		Assert.False(sword.saveData.equipped);
 		Assert.Equal(0, hero.Equip(mace));
 		Assert.Null(hero.currentWeapon);
 
@@ -127,6 +128,7 @@ public class RuleTests
 		Assert.Equal(1, hero.Equip(mail));
 		Assert.Same(mail, hero.currentArmour[(int)ArmourType.Cuirass]);
 		Assert.False(hero.HasEquipped(leather));
+		Assert.False(leather.saveData.equipped);
 		Assert.Equal(cap.impact + mail.impact, hero.ArmourPower());
 		Assert.Equal(-1, hero.Equip(ItemMgr.i.CreateItem(15, hero, 1)));
 
@@ -201,6 +203,10 @@ public class RuleTests
 		Assert.Null(hero.currentWeapon);
 		Assert.DoesNotContain(sword, hero.inventory.items);
 		Assert.True(shield.condition < condition);
+
+		// A template without bonus or malus gives none.
+		ItemMgr.i.itemTemplates[1].bonusMalus = 0;
+		Assert.Equal(0, ItemMgr.i.CreateItem(1, hero, 3).bonusMalus);
 	}
 
 	[Fact]

@@ -63,10 +63,14 @@ public class TurnTests
 		p.Place(p.Hero, p.At(0, 2));
 		p.Hero.Equip(ItemMgr.i.CreateItem(2, p.Hero, 1));
 		Creature rat = p.Spawn(1, p.At(3, 2), true);
-		Creature blocker = p.Spawn(1, p.At(1, 2), true);
+		Creature blocker = p.Spawn(1, p.At(1, 2), false);
+		// The path to the friend shown before must not lead a held press on the enemy into a walk.
+		p.Point(p.At(1, 2));
+		p.Do("wait 0.1");
 		p.Point(p.At(3, 2));
-		p.Do("click", "wait 0.1");
+		p.Do("hold Mouse0", "wait 0.1", "release Mouse0", "wait 0.1");
 		Assert.Contains("Can't see enemy!", p.Messages());
+		Assert.True(p.Hero.acting);
 
 		CreatureMgr.i.RemoveCreature(blocker, true);
 		p.Do("wait 0.1");

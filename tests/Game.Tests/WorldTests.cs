@@ -93,10 +93,19 @@ public class StoryTests
 		{
 			Assert.True(GameMgr.i.ExtentLevel(first, side, 2));
 			p.Do("wait 2.5");
+			// Continued after the first card, the story goes on with the slots not yet placed.
+			if (side == 0)
+			{
+				GameSave.Save();
+				p.Load(16);
+				p.Press("Continue! (Hold Shift for Reset.)");
+				p.Do("wait 0.5");
+				first = CardMgr.i.cards[new Position(0, 0)];
+			}
 		}
 		Assert.False(GameMgr.i.ExtentLevel(first, 3, 2));
-		Assert.Contains(CreatureMgr.i.creatures, c => c.name == "Old Hermit" && !c.saveData.hostile);
-		Assert.Contains(ItemMgr.i.items, i => i.GetName(0) == "Miner's Diary");
-		Assert.Contains(DecorationMgr.i.usableDecos, d => d.template.type == DecorationType.Ladder && d.parentTile.parentCard.isImportant);
+		Assert.Single(CreatureMgr.i.creatures, c => c.name == "Old Hermit" && !c.saveData.hostile);
+		Assert.Single(ItemMgr.i.items, i => i.GetName(0) == "Miner's Diary");
+		Assert.Single(DecorationMgr.i.usableDecos, d => d.template.type == DecorationType.Ladder && d.parentTile.parentCard.isImportant);
 	}
 }
