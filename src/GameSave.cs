@@ -135,6 +135,7 @@ public class GameSave
 		data.usableDecorations.Clear();
 		data.creatures.Clear();
 		data.items.Clear();
+		data.storyContentPlaced.Clear();
 	}
 	
 	public static void Save()
