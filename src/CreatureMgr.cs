@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using SkillType = SkillCalculations.Skill;
+using Skill = SkillCalculations.Skill;
 
 public class CreatureMgr : MonoBehaviour {
 	
@@ -109,8 +109,8 @@ public class CreatureMgr : MonoBehaviour {
 	/// <summary>
 	/// Table format: blank lines are dropped and lines starting with '#' are skipped. The first
 	/// other line begins with the creature count, which must equal creatureObjects.Length. Then
-	/// each creature has two lines. The first gives one probability per SkillType. The second gives
-	/// one start value per SkillType, then a 1/0 flying flag, then the name in quotes.
+	/// each creature has two lines. The first gives one probability per Skill. The second gives
+	/// one start value per Skill, then a 1/0 flying flag, then the name in quotes.
 	/// </summary>
 	private void InitializeCreatureDefinitions() {
 		string inputString = creatureDefinitions.text;
@@ -156,8 +156,8 @@ public class CreatureMgr : MonoBehaviour {
 				}
 				string[] currentLine = creatures[currentRow].Split(Helpers.spaceSplitter, System.StringSplitOptions.RemoveEmptyEntries);
 				if (lineIndex == 0) {
-					int[] probabilities = new int[(int)SkillType.Count];
-					for (int i = 0; i < (int)SkillType.Count; i++) {
+					int[] probabilities = new int[(int)Skill.Count];
+					for (int i = 0; i < (int)Skill.Count; i++) {
 						probabilities[i] = int.Parse(currentLine[i]);					
 					}
 					
@@ -166,10 +166,10 @@ public class CreatureMgr : MonoBehaviour {
 				else if (lineIndex == 1) {
 					//read starting skills
 					int i;
-					for (i = 0; i < (int)SkillType.Count; i++) {
+					for (i = 0; i < (int)Skill.Count; i++) {
 						def.skills.start[i] = int.Parse(currentLine[i]);					
 					}
-					// After the loop, i equals SkillType.Count, so this reads the column right
+					// After the loop, i equals Skill.Count, so this reads the column right
 					// after the skills.
 					def.flying = (int.Parse(currentLine[i]) == 1);
 					
@@ -276,7 +276,7 @@ public class CreatureMgr : MonoBehaviour {
 					
 					// Stops after Steps tiles. For example, with Steps 3 the creature visits
 					// indices 1..3 at most, even if the path is longer.
-					if (currentPathIndex >= currentPath.Length || currentPathIndex >= c.skills[(int)SkillType.Steps]+1) {
+					if (currentPathIndex >= currentPath.Length || currentPathIndex >= c.skills[(int)Skill.Steps]+1) {
 						c.walking = false;
 					}
 
@@ -463,7 +463,7 @@ public class CreatureMgr : MonoBehaviour {
 			//dont draw because distance attack has been casted before
 		}
 		else {
-			SetPath(c.parentTile, focusedTile, c.skills[(int)SkillType.Steps], focusedCreature != null || focusedDecoration != null, c.template.flying);
+			SetPath(c.parentTile, focusedTile, c.skills[(int)Skill.Steps], focusedCreature != null || focusedDecoration != null, c.template.flying);
 		
 			lineOfSight.SetPosition(0, Vector3.zero);
 			lineOfSight.SetPosition(1, Vector3.zero);
@@ -528,7 +528,7 @@ public class CreatureMgr : MonoBehaviour {
 			focusedTile = focusedCreature.parentTile;
 			c.walking = true;
 			c.aggressive = true;
-			SetPath(c.parentTile, focusedTile, c.skills[(int)SkillType.Steps], true, c.template.flying);
+			SetPath(c.parentTile, focusedTile, c.skills[(int)Skill.Steps], true, c.template.flying);
 		}
 		
 		c.acting = false;
