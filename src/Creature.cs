@@ -5,9 +5,9 @@ using Skill = SkillCalculations.Skill;
 public class Creature : MonoBehaviour {
 	public CreatureTemplate template;
 	public Tile parentTile;
-	public int[] skills = new int[13];
+	public int[] skills = new int[(int)Skill.Count];
 	public Inventory inventory = new Inventory();
-	public Item[] currentArmour = new Item[5];
+	public Item[] currentArmour = new Item[(int)ArmourType.Count];
 	public Item currentWeapon;
 
 	public GameSaveDataCreature saveData;
@@ -86,7 +86,7 @@ public class Creature : MonoBehaviour {
 
 	public bool HasEquipped(Item i){
 		bool a = false;
-		for(int n = 0; n < 5; ++n)
+		for(int n = 0; n < (int)ArmourType.Count; ++n)
 			a = a || (i == currentArmour[n]);
 		return (i == currentWeapon) || a;
 	}
@@ -105,7 +105,7 @@ public class Creature : MonoBehaviour {
 
 	public int ArmourPower(){
 		int a = 0;
-		for(int n = 0; n < 5; ++n)
+		for(int n = 0; n < (int)ArmourType.Count; ++n)
 			if(currentArmour[n] != null)
 				a += currentArmour[n].impact;
 		// The shield bonus counts only while its counter is above zero.
@@ -129,7 +129,7 @@ public class Creature : MonoBehaviour {
 
 	public void DegenerateArmour(){
 		List<Item> a = new List<Item>();
-		for(int n = 0; n < 5; ++n)
+		for(int n = 0; n < (int)ArmourType.Count; ++n)
 			if(currentArmour[n] != null)
 				a.Add(currentArmour[n]);
 		if(a.Count > 0){
@@ -146,7 +146,7 @@ public class Creature : MonoBehaviour {
 	public void NotifyItemRemove(Item i){
 		if(currentWeapon == i)
 			currentWeapon = null;
-		for(int n = 0; n < 5; ++n)
+		for(int n = 0; n < (int)ArmourType.Count; ++n)
 			if(currentArmour[n] == i)
 				currentArmour[n] = null;
 	}

@@ -77,7 +77,7 @@ public class GameMgr : MonoBehaviour
   public int                      levelUp = 0;
   private int                     levelUpChosenMain = -1;
   private int                     levelUpChosenSub = 0;
-  private int[]                   levelUpChosenSkills = new int[13];
+  private int[]                   levelUpChosenSkills = new int[(int)SkillCalculations.Skill.Count];
   private List<int>               storyContentLeft;
   private bool                    firstStart = true;
   [System.NonSerialized]
@@ -481,7 +481,7 @@ public class GameMgr : MonoBehaviour
                 mainCharacter.currentWeapon = null;
               }
               selectedItem.saveData.equipped = false;
-              for(int i = 0; i < 5; i++)
+              for(int i = 0; i < (int)ArmourType.Count; i++)
               {
                 if(selectedItem == mainCharacter.currentArmour[i])
                 {
@@ -1143,7 +1143,7 @@ public class GameMgr : MonoBehaviour
         levelUpChosenSub = 0;
         // The chosen-skills array must match the length of the skills array, which the loop above
         // indexes in step.
-        levelUpChosenSkills = new int[13];
+        levelUpChosenSkills = new int[(int)SkillCalculations.Skill.Count];
         mainCharacter.saveData.health = mainCharacter.skills[(int)SkillCalculations.Skill.MaxHealth];
         mainCharacter.saveData.mana = mainCharacter.skills[(int)SkillCalculations.Skill.MaxMana];
         mainCharacter.Message("Level " + mainCharacter.saveData.level + " reached!", -1);

@@ -39,22 +39,22 @@ public class SkillCalculations
 			CreatureMgr.i.Invisible(a);
 			return true;
 		}
-		int aAccuracy = a.skills[1];
+		int aAccuracy = a.skills[(int)Skill.Dex];
 		if (a.currentWeapon != null)
 		{
 			aAccuracy += a.currentWeapon.bonusMalus;
 			aAccuracy += a.currentWeapon.template.weaponType == WeaponType.Slashing ?
-				a.skills[5] : 0;
+				a.skills[(int)Skill.Blade] : 0;
 			aAccuracy += a.currentWeapon.template.weaponType == WeaponType.Blunt ?
-				a.skills[6] : 0;
+				a.skills[(int)Skill.Blunt] : 0;
 			aAccuracy += a.currentWeapon.template.weaponType == WeaponType.Bow ?
-				a.skills[7] : 0;
+				a.skills[(int)Skill.Bow] : 0;
 			if (a.currentWeapon.template.weaponType == WeaponType.Bow || a.currentWeapon.template.weaponType == WeaponType.MagicMissile)
 				aAccuracy -= Position.GetDistance(b.parentTile.absPosition, a.parentTile.absPosition)/2;
 			if (a.currentWeapon.template.weaponType == WeaponType.DeadlyTouch)
 				aAccuracy += 50;
 		}
-		int dodge = b.skills[1]/2 + b.skills[10];
+		int dodge = b.skills[(int)Skill.Dex]/2 + b.skills[(int)Skill.Dodge];
 		// Random.Range(1, n) with n <= 1 returns 1, so low accuracy still has a chance against a
 		// dodge roll of 0.
 		return Random.Range(1, aAccuracy) >= Random.Range(0, dodge);
@@ -66,16 +66,16 @@ public class SkillCalculations
 	/// </summary>
 	public static int HitAmount(Creature a, Creature b)
 	{
-		int attack = a.skills[0] + a.WeaponPower();
+		int attack = a.skills[(int)Skill.Str] + a.WeaponPower();
 		bool condition = true;
 		if (a.currentWeapon != null)
 		{
 			attack += a.currentWeapon.template.weaponType != WeaponType.Slashing
-			 ? 0 : a.skills[0] + a.skills[5]/4;
+			 ? 0 : a.skills[(int)Skill.Str] + a.skills[(int)Skill.Blade]/4;
 			attack += a.currentWeapon.template.weaponType != WeaponType.Blunt
-			 ? 0 : a.skills[0] + a.skills[6]/4;
+			 ? 0 : a.skills[(int)Skill.Str] + a.skills[(int)Skill.Blunt]/4;
 			attack += a.currentWeapon.template.weaponType != WeaponType.Bow ?
-				0 : a.skills[1] + a.skills[7]/4;
+				0 : a.skills[(int)Skill.Dex] + a.skills[(int)Skill.Bow]/4;
 			if (a.currentWeapon.template.weaponType == WeaponType.Bow)
 				attack -= Position.GetDistance(b.parentTile.absPosition, a.parentTile.absPosition)/4;
 			if (a.currentWeapon.template.weaponType == WeaponType.DeadlyTouch 
@@ -86,7 +86,7 @@ public class SkillCalculations
 					condition = false;
 					// Deadly touch adds the target's full defence to attack, cancelling it on
 					// average.
-					attack += b.ArmourPower() + b.skills[9];
+					attack += b.ArmourPower() + b.skills[(int)Skill.Block];
 				}
 				if (ManaNeed(a.skills, a.currentWeapon) <= a.saveData.mana)
 				{
@@ -101,7 +101,7 @@ public class SkillCalculations
 			}
 			a.DegenerateWeapon();
 		}
-		int defend = b.ArmourPower() + b.skills[9];
+		int defend = b.ArmourPower() + b.skills[(int)Skill.Block];
 		if (condition)
 			b.DegenerateArmour();
 		// Example: attack 10 and defend 4 roll 1 to 9 minus 0 to 3.
@@ -111,7 +111,7 @@ public class SkillCalculations
 	
 	public static int InventoryMax(int[] skills)
 	{
-		return 4 + skills[0]*3;
+		return 4 + skills[(int)Skill.Str]*3;
 	}
 	
 	public static int ManaNeed(int[] skills, Item magic)
@@ -123,6 +123,6 @@ public class SkillCalculations
 	
 	public static int FollowingDuration(int[] skills)
 	{
-		return skills[2]*2;
+		return skills[(int)Skill.Rage]*2;
 	}
 }

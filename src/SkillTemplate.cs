@@ -3,6 +3,6 @@
 /// </summary>
 public class SkillTemplate
 {
-	public float[] probabilities = new float[13];
-	public int[] start = new int[13];
+	public float[] probabilities = new float[(int)SkillCalculations.Skill.Count];
+	public int[] start = new int[(int)SkillCalculations.Skill.Count];
 }
