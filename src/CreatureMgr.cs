@@ -33,7 +33,7 @@ public class CreatureMgr : MonoBehaviour {
 	private GameObject pathVisualizer;
 	private Mesh pathVisualizeMesh;	
 	private const float pathTileHalfSize = 0.2f;
-	private const float pathTileHalfSize2 = 0.35f;
+	private const float pathEndTileHalfSize = 0.35f;
 	public int pathVisualizeMaxLength = 50;
 	private bool mayWalk = false;
 	int oldPathLength = 0;
@@ -114,18 +114,18 @@ public class CreatureMgr : MonoBehaviour {
 	/// </summary>
 	private void InitializeCreatureDefinitions() {
 		string inputString = creatureDefinitions.text;
-		string[] creatures = inputString.Split(Helpers.linesSplitter, System.StringSplitOptions.RemoveEmptyEntries);
+		string[] lines = inputString.Split(Helpers.linesSplitter, System.StringSplitOptions.RemoveEmptyEntries);
 		
 		int currentRow = 0;
 		int numCreatures = 0;
 		int headerIndex = 0;
 		for (;; currentRow++) {
-			if (creatures[currentRow][0] == '#') {
+			if (lines[currentRow][0] == '#') {
 				continue;
 			}
-			string[] cardHeader = creatures[currentRow].Split(Helpers.spaceSplitter, System.StringSplitOptions.RemoveEmptyEntries);
+			string[] header = lines[currentRow].Split(Helpers.spaceSplitter, System.StringSplitOptions.RemoveEmptyEntries);
 			if (headerIndex == 0) {
-				numCreatures = int.Parse(cardHeader[0]);
+				numCreatures = int.Parse(header[0]);
 				if (numCreatures != creatureObjects.Length) {
 					Debug.LogError("creature count not consistent!");
 				}
@@ -151,10 +151,10 @@ public class CreatureMgr : MonoBehaviour {
 			
 			int lineIndex = 0;
 			for (;; currentRow++) {
-				if (creatures[currentRow][0] == '#') {
+				if (lines[currentRow][0] == '#') {
 					continue;
 				}
-				string[] currentLine = creatures[currentRow].Split(Helpers.spaceSplitter, System.StringSplitOptions.RemoveEmptyEntries);
+				string[] currentLine = lines[currentRow].Split(Helpers.spaceSplitter, System.StringSplitOptions.RemoveEmptyEntries);
 				if (lineIndex == 0) {
 					int[] probabilities = new int[(int)Skill.Count];
 					for (int i = 0; i < (int)Skill.Count; i++) {
@@ -174,7 +174,7 @@ public class CreatureMgr : MonoBehaviour {
 					def.flying = (int.Parse(currentLine[i]) == 1);
 					
 					// Index 1 of a split on quotes is the text between the first pair of quotes.
-					def.name = creatures[currentRow].Split(Helpers.quoteSplitter, System.StringSplitOptions.RemoveEmptyEntries)[1];
+					def.name = lines[currentRow].Split(Helpers.quoteSplitter, System.StringSplitOptions.RemoveEmptyEntries)[1];
 					break;
 				}
 				lineIndex++;
@@ -634,7 +634,7 @@ public class CreatureMgr : MonoBehaviour {
 					// The larger square marks where the walk will end: tile maxLength, or the
 					// path's last tile when the whole path is in reach.
 					if (i == maxLength || (currentPath.Length <= maxLength && i == currentPath.Length-1)) {
-						size = pathTileHalfSize2;
+						size = pathEndTileHalfSize;
 					}  
 					
 					int vert = i * 4;
@@ -805,7 +805,7 @@ public class CreatureMgr : MonoBehaviour {
 		
 		if (c.inventory != null && c.inventory.items != null) {
 			for (int i = c.inventory.items.Count-1; i >= 0; i--) {
-				Tile t = (Random.value < pathTileHalfSize) ? c.parentTile.GetRandomFloorNeighbour(false) : c.parentTile;
+				Tile t = (Random.value < 0.2f) ? c.parentTile.GetRandomFloorNeighbour(false) : c.parentTile;
 				ItemMgr.i.SetOnTile(c.inventory.items[i], (t != null) ? t : c.parentTile);
 			}
 		}
@@ -914,11 +914,11 @@ public class CreatureMgr : MonoBehaviour {
 	private void Attack(Creature a, Creature b) {
 		
 		bool isHit = SkillCalculations.IsHitting(a, b);
-		int health_change = isHit ? SkillCalculations.HitAmount(a, b) : 0;
+		int healthChange = isHit ? SkillCalculations.HitAmount(a, b) : 0;
 		
 		// Experience is granted before the damage is applied, using the health the hit would
 		// leave.
-		if (b.saveData.health - health_change <= 0) {
+		if (b.saveData.health - healthChange <= 0) {
 			a.GiveExperience(b.saveData.level);
 		}
 		else {
@@ -927,7 +927,7 @@ public class CreatureMgr : MonoBehaviour {
 			b.aggressiveCounter = SkillCalculations.FollowingDuration(b.skills);
 		}
 
-		b.ChangeHealth(-health_change, (!isHit) ? "missed" : "no effect");
+		b.ChangeHealth(-healthChange, (!isHit) ? "missed" : "no effect");
 	}
 	
 	private void TalkTo(Creature a, Creature b, float seconds) {
