@@ -501,10 +501,10 @@ public class CardMgr : MonoBehaviour {
 				Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
 				RaycastHit hit;
 				if (Physics.Raycast(ray, out hit, 500f, i.cardLayer)) {
-					Card focusedCard_ = hit.collider.GetComponent<Card>();
+					Card hitCard = hit.collider.GetComponent<Card>();
 					// Cards marked important can't be picked.
-					if (focusedCard_ != null && !focusedCard_.isImportant) { // Not important
-						focusedCard = focusedCard_;
+					if (hitCard != null && !hitCard.isImportant) { // Not important
+						focusedCard = hitCard;
 					}
 				}
 			}

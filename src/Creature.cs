@@ -128,17 +128,17 @@ public class Creature : MonoBehaviour {
 	}
 
 	public void DegenerateArmour(){
-		List<Item> a = new List<Item>();
+		List<Item> equipped = new List<Item>();
 		for(int n = 0; n < (int)ArmourType.Count; ++n)
 			if(currentArmour[n] != null)
-				a.Add(currentArmour[n]);
-		if(a.Count > 0){
+				equipped.Add(currentArmour[n]);
+		if(equipped.Count > 0){
 			// Only one randomly chosen equipped piece wears per call, losing 1 to 3 condition.
-			int index = Random.Range(0, a.Count);
-			a[index].condition -= Random.Range(1, 4);
-			if(a[index].condition <= 0){
-				Message(a[index].template.armourType.ToString() + " destroyed!", 1, 0.3f);
-				ItemMgr.i.RemoveItem(a[index]);
+			int index = Random.Range(0, equipped.Count);
+			equipped[index].condition -= Random.Range(1, 4);
+			if(equipped[index].condition <= 0){
+				Message(equipped[index].template.armourType.ToString() + " destroyed!", 1, 0.3f);
+				ItemMgr.i.RemoveItem(equipped[index]);
 			}
 		}
 	}
@@ -152,12 +152,12 @@ public class Creature : MonoBehaviour {
 	}
 
 	public void ChangeHealth(int h, string textWhenZero){
-		int pBefore = saveData.health;
+		int healthBefore = saveData.health;
 		saveData.health += h;
 		saveData.health = Mathf.Clamp(saveData.health, 0, skills[(int)Skill.MaxHealth]);
 		// The shown change is the real change after clamping. For example, 8 of 10 health plus 5
 		// shows "+2".
-		h = saveData.health - pBefore;
+		h = saveData.health - healthBefore;
 		ShortMessage a = GameMgr.i.CreateShortMessage((h > 0 ? "+" : string.Empty) + h.ToString(), parentTile.worldPos + Vector3.up * 1.0f, 1.5f);
 		a.material.color = h < 0 ? Color.red : (h > 0 ? Color.green : Color.yellow);
 		// When nothing changes, the caller's text is shown instead of "0", in smaller type and at
@@ -174,11 +174,11 @@ public class Creature : MonoBehaviour {
 	public void ChangeMana(int m){
 		if(m == 0)
 			return;
-		int pBefore = saveData.mana;
+		int manaBefore = saveData.mana;
 		saveData.mana += m;
 		saveData.mana = Mathf.Clamp(saveData.mana, 0, skills[(int)Skill.MaxMana]);
-		if(pBefore != saveData.mana){
-			m = saveData.mana - pBefore;
+		if(manaBefore != saveData.mana){
+			m = saveData.mana - manaBefore;
 			ShortMessage a = GameMgr.i.CreateShortMessage((m > 0 ? "+" : string.Empty) + m.ToString(), parentTile.worldPos + Vector3.up * 1.0f, 1.5f);
 			a.material.color = Color.cyan;
 		}
@@ -188,9 +188,9 @@ public class Creature : MonoBehaviour {
 		saveData.experience += e;
 		// Levelling costs 2*(level+1)^2 experience. Level 0 needs 2 and level 1 needs 8. Leftover
 		// experience carries over, so one large gain can raise several levels.
-		int a = (saveData.level + 1) * (saveData.level + 1) * 2;
-		while(saveData.experience >= a){
-			saveData.experience -= a;
+		int needed = (saveData.level + 1) * (saveData.level + 1) * 2;
+		while(saveData.experience >= needed){
+			saveData.experience -= needed;
 			saveData.health = skills[(int)Skill.MaxHealth];
 			saveData.mana = skills[(int)Skill.MaxMana];
 			// The main character's points are counted in levelUp for the player to spend; other
@@ -201,7 +201,7 @@ public class Creature : MonoBehaviour {
 			}else{
 				AutomaticLevelUp(1, false);
 			}
-			a = (saveData.level + 1) * (saveData.level + 1) * 2;
+			needed = (saveData.level + 1) * (saveData.level + 1) * 2;
 		}
 	}
 
@@ -253,11 +253,11 @@ public class Creature : MonoBehaviour {
 			if(feed > 8)
 				ChangeHealth(2, string.Empty);
 		if(saveData.isControlledByPlayer){
-			string a = GetHungrynessAdjective();
+			string adjective = GetHungrynessAdjective();
 			// The message appears only when the hunger wording changes.
-			if(a != hungryTextBefore)
-				Message("You are " + a + "!", 0, 0.33f);
-			hungryTextBefore = a;
+			if(adjective != hungryTextBefore)
+				Message("You are " + adjective + "!", 0, 0.33f);
+			hungryTextBefore = adjective;
 		}
 		saveData.full = Mathf.Clamp(saveData.full, 0, 100);
 	}
@@ -339,10 +339,10 @@ public class Creature : MonoBehaviour {
 	public void Animate(float seconds){
 		// A positive time drops the creature in from 20 units above. A negative time flies it up
 		// and away, tumbling.
-		bool pBefore = seconds > 0.0f;
+		bool dropIn = seconds > 0.0f;
 		seconds = Mathf.Abs(seconds);
-		if(pBefore){
-			iTween.MoveFrom(gameObject, iTween.Hash("time", seconds * 1.0f, "position", transform.position + (Vector3.up * 20.0f), "easetype", iTween.EaseType.easeOutCirc));
+		if(dropIn){
+			iTween.MoveFrom(gameObject, iTween.Hash("time", seconds, "position", transform.position + (Vector3.up * 20.0f), "easetype", iTween.EaseType.easeOutCirc));
 		}else{
 			iTween.MoveTo(gameObject, iTween.Hash("time", seconds, "position", transform.position + (Vector3.up * 20.0f), "easetype", iTween.EaseType.easeInCirc));
 			Vector3 to = 5.0f * new Vector3(Random.value * 360.0f - 180.0f, Random.value * 360.0f - 180.0f, Random.value * 360.0f - 180.0f);

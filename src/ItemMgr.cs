@@ -306,18 +306,18 @@ public class ItemMgr : MonoBehaviour
 	/// Save location is updated only when the inventory belongs to a creature; the world object is
 	/// destroyed because carried items are not shown.
 	/// </summary>
-	public void PutInInventory(Item i, Inventory y)
+	public void PutInInventory(Item i, Inventory inventory)
 	{
-		if (i.parentInventory == y)
+		if (i.parentInventory == inventory)
 			return;
 		if (i.parentInventory != null)
 			i.parentInventory.RemoveItem(i);
 		if (i.parentTile != null)
 			i.parentTile.RemoveItem(i);
-		y.AddItem(i);
-		if (y.parentCreature != null)
+		inventory.AddItem(i);
+		if (inventory.parentCreature != null)
 		{
-			i.saveData.UpdateTile(y.parentCreature.parentTile);
+			i.saveData.UpdateTile(inventory.parentCreature.parentTile);
 			i.saveData.inCreature = true;
 		}
 		if (i.gameObject != null)
