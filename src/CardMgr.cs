@@ -80,20 +80,20 @@ public class CardMgr : MonoBehaviour {
 		// Other caches.
 		cardLayer = 1 << LayerMask.NameToLayer("Level");
 		floorUVRects = new[] {
-			new Rect(0f, 0.25f + 0.0f, 0.25f, 0.25f),
-			new Rect(0.25f, 0.25f + 0.0f, 0.25f, 0.25f),
-			new Rect(0f, 0f + 0.0f, 0.25f, 0.25f),
-			new Rect(0.25f, 0f + 0.0f, 0.25f, 0.25f) };
+			new Rect(0f, 0.25f, 0.25f, 0.25f),
+			new Rect(0.25f, 0.25f, 0.25f, 0.25f),
+			new Rect(0f, 0f, 0.25f, 0.25f),
+			new Rect(0.25f, 0f, 0.25f, 0.25f) };
 		wallUVRects = new[] {
-			new Rect(0f, 0.5f + 00f / 256f, 0.25f, 0.5f),
-			new Rect(0.25f, 0.5f + 00f / 256f, 0.25f, 0.5f),
-			new Rect(0.5f, 0.5f + 00f / 256f, 0.25f, 0.5f),
-			new Rect(0.75f, 0.5f + 00f / 256f, 0.25f, 0.5f) };
+			new Rect(0f, 0.5f, 0.25f, 0.5f),
+			new Rect(0.25f, 0.5f, 0.25f, 0.5f),
+			new Rect(0.5f, 0.5f, 0.25f, 0.5f),
+			new Rect(0.75f, 0.5f, 0.25f, 0.5f) };
 		floorStepUVRects = new[] {
-			new Rect(0.500f, 0.375f + 0.0f, 0.25f, 0.0625f),
-			new Rect(0.500f, 0.4375f + 0.0f, 0.25f, 0.0625f),
-			new Rect(0.500f, 0.4375f + 0.0f, 0.25f, 0.0625f),
-			new Rect(0.500f, 0.4375f + 0.0f, 0.25f, 0.0625f) };
+			new Rect(0.500f, 0.375f, 0.25f, 0.0625f),
+			new Rect(0.500f, 0.4375f, 0.25f, 0.0625f),
+			new Rect(0.500f, 0.4375f, 0.25f, 0.0625f),
+			new Rect(0.500f, 0.4375f, 0.25f, 0.0625f) };
 
 		// Create Card container.
 		cardContainer = new GameObject("_ CARDS").transform;
@@ -234,12 +234,12 @@ public class CardMgr : MonoBehaviour {
 		for (int x = 0; x < cardSize; x++) {
 			// Rows run along -z and columns along +x, centred on the card origin. For cardSize 5,
 			// row 0 sits at tz 2 and column 0 at tx -2.
-			float tz = (cardSize * 5f / 10f) - x - 5f / 10f;
+			float tz = (cardSize * 0.5f) - x - 0.5f;
 			for (int z = 0; z < cardSize; z++) {
-				float tx = z - (cardSize * 5f / 10f) + 5f / 10f;
+				float tx = z - (cardSize * 0.5f) + 0.5f;
 				char tile = tiles[z + x * cardSize];
 				float tileHeight = GetTileTemplateHeight(tile);
-				Helpers.Cards.AddVertices(ref vertices, "y", tileHeight, new Rect(tx - 5f / 10f, tz - 5f / 10f, 1f, 1f));
+				Helpers.Cards.AddVertices(ref vertices, "y", tileHeight, new Rect(tx - 0.5f, tz - 0.5f, 1f, 1f));
 				if (tile == 'X') Helpers.Cards.AddUVs(ref uv, blackFloorUVRect);
 				else if (tile == 'O') Helpers.Cards.AddUVs(ref uv, abyssFloorUVRect);
 				else Helpers.Cards.AddRandomUVs(ref uv, ref floorUVRects);
@@ -260,7 +260,7 @@ public class CardMgr : MonoBehaviour {
 				// neighbour or the card edge.
 				if (tile == 'X' || tile == ':' || tile == ';') {
 					if (z == 0 || (z > 0 && GetTileTemplateHeight(tiles[z - 1 + x * cardSize]) < tileHeight)) {
-						Helpers.Cards.AddVertices(ref subvertices, "x", tx - 5f / 10f, new Rect(floorHeight, tz - 5f / 10f, tileHeight - floorHeight, 1f));
+						Helpers.Cards.AddVertices(ref subvertices, "x", tx - 0.5f, new Rect(floorHeight, tz - 0.5f, tileHeight - floorHeight, 1f));
 						subnormals.AddRange(new[] { Vector3.left, Vector3.left, Vector3.left, Vector3.left });
 						if (tile == 'X') Helpers.Cards.AddRandomUVs(ref subuv, ref wallUVRects);
 						else Helpers.Cards.AddRandomUVs(ref subuv, ref floorStepUVRects);
@@ -268,7 +268,7 @@ public class CardMgr : MonoBehaviour {
 						jv += 4;
 					}
 					if (z == cardSize - 1 || (z < cardSize - 1 && GetTileTemplateHeight(tiles[z + 1 + x * cardSize]) < tileHeight)) {
-						Helpers.Cards.AddVertices(ref subvertices, "x", tx + 5f / 10f, new Rect(floorHeight, tz + 5f / 10f, tileHeight - floorHeight, -1f));
+						Helpers.Cards.AddVertices(ref subvertices, "x", tx + 0.5f, new Rect(floorHeight, tz + 0.5f, tileHeight - floorHeight, -1f));
 						subnormals.AddRange(new[] { Vector3.right, Vector3.right, Vector3.right, Vector3.right });
 						if (tile == 'X') Helpers.Cards.AddRandomUVs(ref subuv, ref wallUVRects);
 						else Helpers.Cards.AddRandomUVs(ref subuv, ref floorStepUVRects);
@@ -276,7 +276,7 @@ public class CardMgr : MonoBehaviour {
 						jv += 4;
 					}
 					if (x == 0 || (x > 0 && GetTileTemplateHeight(tiles[z + (x - 1) * cardSize]) < tileHeight)) {
-						Helpers.Cards.AddVertices(ref subvertices, "z", tz + 5f / 10f, new Rect(tx + 5f / 10f, floorHeight, -1f, tileHeight - floorHeight));
+						Helpers.Cards.AddVertices(ref subvertices, "z", tz + 0.5f, new Rect(tx + 0.5f, floorHeight, -1f, tileHeight - floorHeight));
 						subnormals.AddRange(new[] { Vector3.forward, Vector3.forward, Vector3.forward, Vector3.forward });
 						if (tile == 'X') Helpers.Cards.AddRandomUVs(ref subuv, ref wallUVRects);
 						else Helpers.Cards.AddRandomUVs(ref subuv, ref floorStepUVRects);
@@ -286,7 +286,7 @@ public class CardMgr : MonoBehaviour {
 					// The card edge is checked first, so the x+1 lookup only runs for rows before
 					// the last.
 					if (x == cardSize - 1 || (x < cardSize && GetTileTemplateHeight(tiles[z + (x + 1) * cardSize]) < tileHeight)) {
-						Helpers.Cards.AddVertices(ref subvertices, "z", tz - 5f / 10f, new Rect(tx - 5f / 10f, floorHeight, 1f, tileHeight - floorHeight));
+						Helpers.Cards.AddVertices(ref subvertices, "z", tz - 0.5f, new Rect(tx - 0.5f, floorHeight, 1f, tileHeight - floorHeight));
 						subnormals.AddRange(new[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back });
 						if (tile == 'X') Helpers.Cards.AddRandomUVs(ref subuv, ref wallUVRects);
 						else Helpers.Cards.AddRandomUVs(ref subuv, ref floorStepUVRects);
@@ -296,28 +296,28 @@ public class CardMgr : MonoBehaviour {
 				}
 				else if (tile == 'O') {
 					if (z < cardSize - 1 && GetTileTemplateHeight(tiles[z + 1 + x * cardSize]) > tileHeight) {
-						Helpers.Cards.AddVertices(ref subvertices, "x", tx + 5f / 10f, new Rect(tileHeight, tz - 5f / 10f, floorHeight - minHeight, 1f));
+						Helpers.Cards.AddVertices(ref subvertices, "x", tx + 0.5f, new Rect(tileHeight, tz - 0.5f, floorHeight - minHeight, 1f));
 						subnormals.AddRange(new[] { Vector3.left, Vector3.left, Vector3.left, Vector3.left });
 						Helpers.Cards.AddUVs(ref subuv, abyssWallUVRect);
 						subtriangles.AddRange(new[] { jv, jv + 1, jv + 2, jv + 2, jv + 3, jv });
 						jv += 4;
 					}
 					if (z > 0 && GetTileTemplateHeight(tiles[z - 1 + x * cardSize]) > tileHeight) {
-						Helpers.Cards.AddVertices(ref subvertices, "x", tx - 5f / 10f, new Rect(tileHeight, tz + 5f / 10f, floorHeight - minHeight, -1f));
+						Helpers.Cards.AddVertices(ref subvertices, "x", tx - 0.5f, new Rect(tileHeight, tz + 0.5f, floorHeight - minHeight, -1f));
 						subnormals.AddRange(new[] { Vector3.right, Vector3.right, Vector3.right, Vector3.right });
 						Helpers.Cards.AddUVs(ref subuv, abyssWallUVRect);
 						subtriangles.AddRange(new[] { jv, jv + 1, jv + 2, jv + 2, jv + 3, jv });
 						jv += 4;
 					}
 					if (x < cardSize - 1 && GetTileTemplateHeight(tiles[z + (x + 1) * cardSize]) > tileHeight) {
-						Helpers.Cards.AddVertices(ref subvertices, "z", tz - 5f / 10f, new Rect(tx + 5f / 10f, tileHeight, -1f, floorHeight - minHeight));
+						Helpers.Cards.AddVertices(ref subvertices, "z", tz - 0.5f, new Rect(tx + 0.5f, tileHeight, -1f, floorHeight - minHeight));
 						subnormals.AddRange(new[] { Vector3.forward, Vector3.forward, Vector3.forward, Vector3.forward });
 						Helpers.Cards.AddUVs(ref subuv, abyssWallUVRect);
 						subtriangles.AddRange(new[] { jv, jv + 1, jv + 2, jv + 2, jv + 3, jv });
 						jv += 4;
 					}
 					if (x > 0 && GetTileTemplateHeight(tiles[z + (x - 1) * cardSize]) > tileHeight) {
-						Helpers.Cards.AddVertices(ref subvertices, "z", tz + 5f / 10f, new Rect(tx - 5f / 10f, tileHeight, 1f, floorHeight - minHeight));
+						Helpers.Cards.AddVertices(ref subvertices, "z", tz + 0.5f, new Rect(tx - 0.5f, tileHeight, 1f, floorHeight - minHeight));
 						subnormals.AddRange(new[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back });
 						Helpers.Cards.AddUVs(ref subuv, abyssWallUVRect);
 						subtriangles.AddRange(new[] { jv, jv + 1, jv + 2, jv + 2, jv + 3, jv });
@@ -328,28 +328,28 @@ public class CardMgr : MonoBehaviour {
 				// Every non-pit edge tile gets a skirt from minHeight up to floorHeight, so the
 				// card reads as a solid block from outside.
 				if (z == 0 && tile != 'O') {
-					Helpers.Cards.AddVertices(ref subvertices, "x", tx - 5f / 10f, new Rect(minHeight, tz - 5f / 10f, floorHeight - minHeight, 1f));
+					Helpers.Cards.AddVertices(ref subvertices, "x", tx - 0.5f, new Rect(minHeight, tz - 0.5f, floorHeight - minHeight, 1f));
 					subnormals.AddRange(new[] { Vector3.left, Vector3.left, Vector3.left, Vector3.left });
 					Helpers.Cards.AddUVs(ref subuv, blackSubWallUVRect);
 					subtriangles.AddRange(new[] { jv, jv + 1, jv + 2, jv + 2, jv + 3, jv });
 					jv += 4;
 				}
 				if (z == cardSize - 1 && tile != 'O') {
-					Helpers.Cards.AddVertices(ref subvertices, "x", tx + 5f / 10f, new Rect(minHeight, tz + 5f / 10f, floorHeight - minHeight, -1f));
+					Helpers.Cards.AddVertices(ref subvertices, "x", tx + 0.5f, new Rect(minHeight, tz + 0.5f, floorHeight - minHeight, -1f));
 					subnormals.AddRange(new[] { Vector3.right, Vector3.right, Vector3.right, Vector3.right });
 					Helpers.Cards.AddUVs(ref subuv, blackSubWallUVRect);
 					subtriangles.AddRange(new[] { jv, jv + 1, jv + 2, jv + 2, jv + 3, jv });
 					jv += 4;
 				}
 				if (x == 0 && tile != 'O') {
-					Helpers.Cards.AddVertices(ref subvertices, "z", tz + 5f / 10f, new Rect(tx + 5f / 10f, minHeight, -1f, floorHeight - minHeight));
+					Helpers.Cards.AddVertices(ref subvertices, "z", tz + 0.5f, new Rect(tx + 0.5f, minHeight, -1f, floorHeight - minHeight));
 					subnormals.AddRange(new[] { Vector3.forward, Vector3.forward, Vector3.forward, Vector3.forward });
 					Helpers.Cards.AddUVs(ref subuv, blackSubWallUVRect);
 					subtriangles.AddRange(new[] { jv, jv + 1, jv + 2, jv + 2, jv + 3, jv });
 					jv += 4;
 				}
 				if (x == cardSize - 1 && tile != 'O') {
-					Helpers.Cards.AddVertices(ref subvertices, "z", tz - 5f / 10f, new Rect(tx - 5f / 10f, minHeight, 1f, floorHeight - minHeight));
+					Helpers.Cards.AddVertices(ref subvertices, "z", tz - 0.5f, new Rect(tx - 0.5f, minHeight, 1f, floorHeight - minHeight));
 					subnormals.AddRange(new[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back });
 					Helpers.Cards.AddUVs(ref subuv, blackSubWallUVRect);
 					subtriangles.AddRange(new[] { jv, jv + 1, jv + 2, jv + 2, jv + 3, jv });
@@ -358,10 +358,9 @@ public class CardMgr : MonoBehaviour {
 			}
 		}
 		// Floor
-		float cardSizef = cardSize;
 		// A bottom face covers the whole card at minHeight. Negative width and height flip the
 		// quad, and the triangle order below is reversed so it faces down.
-		Helpers.Cards.AddVertices(ref subvertices, "y", minHeight, new Rect(cardSizef * 5f / 10f, cardSizef * 5f / 10f, -cardSizef, -cardSizef));
+		Helpers.Cards.AddVertices(ref subvertices, "y", minHeight, new Rect(cardSize * 0.5f, cardSize * 0.5f, -cardSize, -cardSize));
 		Helpers.Cards.AddUVs(ref subuv, blackFloorUVRect);
 		// Winding differs from the other quads to match the downward normal.
 		subtriangles.AddRange(new[] { jv, jv + 2, jv + 1, jv + 2, jv, jv + 3 });
@@ -405,7 +404,7 @@ public class CardMgr : MonoBehaviour {
 		cardGO.name = string.Format("Card ({0} {1})", x, y);
 		Card card = cardGO.AddComponent<Card>();
 		card.Initialize(position, rot, cardTemplates[n]);
-		MeshFilter meshFilter = cardGO.AddComponent<MeshFilter>() as MeshFilter;
+		MeshFilter meshFilter = cardGO.AddComponent<MeshFilter>();
 		// Meshes are built lazily and cached per template, so cards with the same template share
 		// meshes. The first card made fills every slot.
 		if (card.template.meshes == null) card.template.meshes = new Mesh[numberOfMeshesPerTemplate];
@@ -422,7 +421,7 @@ public class CardMgr : MonoBehaviour {
 		if (!first) {
 			meshFilter.sharedMesh = card.template.meshes[Random.Range(0, numberOfMeshesPerTemplate)];
 		}
-		MeshRenderer meshRenderer = cardGO.AddComponent<MeshRenderer>() as MeshRenderer;
+		MeshRenderer meshRenderer = cardGO.AddComponent<MeshRenderer>();
 		meshRenderer.material = currentMaterial;
 		MeshCollider meshCollider = cardGO.AddComponent<MeshCollider>();
 		// The collider takes the shared mesh so the raycasts in PickCardCR hit the card's real
@@ -539,9 +538,8 @@ public class CardMgr : MonoBehaviour {
 						// Jumps the card 5 units in the direction of the new rotation before
 						// applying it.
 						float tPosX = (newRot == 1 ? 1 : 0) - (newRot == 3 ? 1 : 0);
-						float tPosY = 0f;
 						float tPosZ = (newRot == 0 ? 1 : 0) - (newRot == 2 ? 1 : 0);
-						Vector3 to = from + new Vector3(tPosX, tPosY, tPosZ) * 5f;
+						Vector3 to = from + new Vector3(tPosX, 0f, tPosZ) * 5f;
 						JumpTo.Now(focusedCard.gameObject, to, 1.5f, true);
 						yield return new WaitForSeconds(1.5f);
 						focusedCard.Rotate(rot);

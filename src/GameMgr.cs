@@ -245,9 +245,9 @@ public class GameMgr : MonoBehaviour
       mainCharacter.Equip(tmpItem);
 
       // The last two items are created in the inventory but not equipped.
-      tmpItem = ItemMgr.i.CreateItem(18, mainCharacter, GameSave.data.dungeonLevel);
+      ItemMgr.i.CreateItem(18, mainCharacter, GameSave.data.dungeonLevel);
 
-      tmpItem = ItemMgr.i.CreateItem(15, mainCharacter, GameSave.data.dungeonLevel);
+      ItemMgr.i.CreateItem(15, mainCharacter, GameSave.data.dungeonLevel);
     }
     else
     {
@@ -388,12 +388,12 @@ public class GameMgr : MonoBehaviour
       Rect bar = healthBar;
       // Shrinks the bar by the missing fraction. Health 5 of 10 halves the width. A MaxHealth of 0
       // would divide by zero.
-      bar.width -= healthBar.width * (1.0f - ((float)mainCharacter.saveData.health/(float)mainCharacter.skills[(int)SkillCalculations.Skill.MaxHealth]));
+      bar.width -= healthBar.width * (1.0f - ((float)mainCharacter.saveData.health/mainCharacter.skills[(int)SkillCalculations.Skill.MaxHealth]));
       GUI.DrawTexture(bar, healthAndMana[1]);
 
       GUI.DrawTexture(manaBar, healthAndMana[2]);
       Rect mana = manaBar;
-      mana.width -= manaBar.width * (1.0f - ((float)mainCharacter.saveData.mana/(float)mainCharacter.skills[(int)SkillCalculations.Skill.MaxMana]));
+      mana.width -= manaBar.width * (1.0f - ((float)mainCharacter.saveData.mana/mainCharacter.skills[(int)SkillCalculations.Skill.MaxMana]));
       GUI.DrawTexture(mana, healthAndMana[3]);
 
       string outText;
@@ -1161,12 +1161,12 @@ public class GameMgr : MonoBehaviour
 
   private void SetResolution(int w, int h)
   {
-    fontMessagesHeight = (int)((float)h * fontMessagesPercent * 0.01f);
+    fontMessagesHeight = (int)(h * fontMessagesPercent * 0.01f);
 
     // Only message fonts scale with screen height. GUI fonts use a fixed 480-pixel base, so panels
     // keep pixel sizes.
-    fontGUIHeight = (int)((float)480 * fontGUIPercent * 0.01f);
-    fontGUIBiggerHeight = (int)((float)480 * fontGUIPercent * 0.01f * 1.2f);
+    fontGUIHeight = (int)(480 * fontGUIPercent * 0.01f);
+    fontGUIBiggerHeight = (int)(480 * fontGUIPercent * 0.01f * 1.2f);
     windowStyle.fontSize = fontGUIHeight;
     buttonStyle.fontSize = fontGUIHeight;
     labelStyle.fontSize = fontGUIHeight;
