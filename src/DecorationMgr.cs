@@ -253,14 +253,14 @@ public class DecorationMgr : MonoBehaviour
             case DecorationType.Chest:
                 if (!ud.saveData.wasUsed)
                 {
-                    int maxGold = 4 ;
+                    int maxItems = 4 ;
                     if (Random.value < .1f)
                     {
-                        maxGold = 10;
+                        maxItems = 10;
                     }
                     // Random.Range on ints excludes the top value and the loop runs down to 0
                     // inclusive, so a chest drops 2 to 4 items, or 2 to 10 in the rarer case.
-                    for (int i = Random.Range(1, maxGold); i >= 0; i--)
+                    for (int i = Random.Range(1, maxItems); i >= 0; i--)
                     {
                         Tile t = ud.parentTile.GetRandomFloorNeighbour(false);
                         ItemMgr.i.CreateRandomItem(t, GameSave.data.dungeonLevel);
